@@ -1,0 +1,11 @@
+using Caliburn.Core;
+
+namespace SolsaVels.Profiler.Client.Model
+{
+    public abstract class ViewModelBase : PropertyChangedBase
+    {
+        protected ViewModelBase()
+        {
+        }
+    }
+}

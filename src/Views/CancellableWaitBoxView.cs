@@ -1,0 +1,16 @@
+/*
+ * A dialog window showing only an image; the constructor just loads its XAML markup.
+ */
+using System.Windows.Controls;
+using SolsaVels.Profiler.Client.Controls;
+
+namespace SolsaVels.Profiler.Client.Views
+{
+    public partial class CancellableWaitBoxView : DialogWindow
+    {
+        public CancellableWaitBoxView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+/*
+ * A user control with empty markup; the constructor only loads that XAML through
+ * InitializeComponent.
+ */
+using System.Windows.Controls;
+using SolsaVels.Profiler.Client.Model;
+
+namespace SolsaVels.Profiler.Client.Views
+{
+    public partial class DiffStatementModelRowTemplate : UserControl
+    {
+        public DiffStatementModelRowTemplate()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,21 @@
+/*
+ * A dialog window with empty markup whose constructor only loads that XAML. Its
+ * ComboBox_SourceUpdated handler has an empty body, so a call to it changes nothing.
+ */
+using System.Windows.Data;
+using SolsaVels.Profiler.Client.Controls;
+
+namespace SolsaVels.Profiler.Client.Views
+{
+    public partial class EditConnectionView : DialogWindow
+    {
+        public EditConnectionView()
+        {
+            InitializeComponent();
+        }
+
+        private void ComboBox_SourceUpdated(object sender, DataTransferEventArgs e)
+        {
+        }
+    }
+}

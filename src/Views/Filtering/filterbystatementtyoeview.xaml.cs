@@ -1,0 +1,15 @@
+/*
+ * The user control FilterByNonDDLStatementsView; its constructor only loads its empty XAML markup.
+ */
+using System.Windows.Controls;
+
+namespace SolsaVels.Profiler.Client.Views.Filtering
+{
+    public partial class FilterByNonDDLStatementsView : UserControl
+    {
+        public FilterByNonDDLStatementsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+/*
+ * Code-behind for the statistic details view; it only loads the XAML with its Previous and Next
+ * buttons.
+ */
+using System.Windows;
+using System.Windows.Controls;
+using SolsaVels.Profiler.Client.Model.Statistics;
+
+namespace SolsaVels.Profiler.Client.Views
+{
+	public partial class StatisticDetailsView : UserControl
+	{
+		public StatisticDetailsView()
+		{
+			InitializeComponent();
+		}
+	}
+}
