@@ -1,0 +1,7 @@
+namespace SolsaVels.Profiler.Client.Startup
+{
+	public interface IStartupCommand
+	{
+		int Execute();
+	}
+}
