@@ -8,6 +8,7 @@ using System.Linq;
 using SolsaVels.Profiler.Client.Model;
 using SolsaVels.Profiler.BackEnd.Bridge;
 using SolsaVels.Profiler.Client.Model.Sessions;
+using SolsaVels.Profiler.Client.SessionExplorer;
 
 namespace SolsaVels.Profiler.Client.Commands
 {

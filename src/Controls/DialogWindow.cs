@@ -1,9 +1,9 @@
 /*
  * Dialog window that fades in on load and fades out before closing, centred on the main window
  * when that window is visible. Every close request passes through FadeOutAndClose, whether it
- * comes from Escape, a default button, Close(bool) or the system. A flag lets the second, real
- * close through once the fade ends, and the chosen result is copied into DialogResult as the
- * window closes.
+ * comes from Escape, a default button, a CancelButton, Close(bool) or the system. A flag lets the
+ * second, real close through once the fade ends, and the chosen result is copied into DialogResult
+ * as the window closes.
  */
 using System;
 using System.ComponentModel;
@@ -100,6 +100,8 @@ namespace SolsaVels.Profiler.Client.Controls
 			// the dialog with true.
 			if (button != null && button.IsDefault)
 				Close(true);
+			else if (button is CancelButton)
+				Close(false);
 		}
 
 		protected override void OnClosing(CancelEventArgs e)

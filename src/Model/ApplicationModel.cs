@@ -50,6 +50,34 @@ namespace SolsaVels.Profiler.Client.Model
             licensing = new LicensingModel();
         }
 
+        /// <summary>
+        /// Builds the sessions, the reports and their presenters, each polling its getter of the
+        /// bridge. Needs no container, so the command line uses it as the window does.
+        /// </summary>
+        public void Initialize(ITrackingService trackingService)
+        {
+            TrackingService = trackingService;
+            FilterService = new FilterServiceModel();
+            HackForShowingFilterWarning();
+            Sessions = new ObservableCollection<SessionModel>();
+            AttachedApplications = new ObservableCollection<AttachedApplication>();
+            RemoteConnections = new ObservableCollection<RemoteConnection>();
+            RecentStatements = new RecentStatements(backend, FilterService, this);
+            Statistics = new StatisticsModel();
+            SessionPresenter = new SessionPresenter(new OpenSessionStatisticsManager(backend, CloneSessions),
+                                                    Sessions, RecentStatements, FilterService);
+            UniqueQueries = new UniqueQueries(backend.GetQueryAggregations, FilterService, TrackingService);
+            OverallUsage = new OverallUsage(backend.GetOverallUsage, TrackingService);
+            ExpensiveQueries = new ExpensiveQueries(backend.GetQueryAggregations, FilterService, TrackingService);
+            QueriesByIsolationLevel = new QueriesByIsolationLevel(backend.GetIsolationLevelQueries, FilterService, TrackingService);
+            QueriesByUrl = new QueriesByUrl(backend.GetUrlQueries, FilterService, TrackingService);
+            QueriesByMethod = new QueriesByMethod(backend.GetMethodQueries, FilterService, TrackingService);
+            ReportPresenter = new ReportPresenter(UniqueQueries, OverallUsage, ExpensiveQueries,
+                                                  QueriesByIsolationLevel, QueriesByUrl, QueriesByMethod);
+            Presenters = new ObservableCollection<Presenter> { SessionPresenter, ReportPresenter };
+            CurrentPresenter = SessionPresenter;
+        }
+
         public LicensingModel Licensing
         {
             get { return licensing; }
@@ -200,7 +228,7 @@ namespace SolsaVels.Profiler.Client.Model
                                              StringComparison.InvariantCultureIgnoreCase))
             {
                 ApplyNewBuildInfo = null;
-                new ProfilerAutoUpdate(this).CheckForUpdates(true);
+                new ProfilerAutoUpdate(this).Configure().CheckForUpdates(true);
             }
             else
             {

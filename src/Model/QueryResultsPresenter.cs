@@ -26,7 +26,12 @@ namespace SolsaVels.Profiler.Client.Model
         }
 
         public QueryResultsPresenter(QueryExecuter queryExecuter, ITrackingService trackingService)
-            : this(new QueryResultsView())
+            : this(new QueryResultsView(), queryExecuter, trackingService)
+        {
+        }
+
+        public QueryResultsPresenter(IDialogWindow view, QueryExecuter queryExecuter, ITrackingService trackingService)
+            : this(view)
         {
             this.queryExecuter = queryExecuter;
             this.trackingService = trackingService;

@@ -14,6 +14,7 @@ using SolsaVels.Profiler.Client.Model.Filtering;
 using SolsaVels.Profiler.Client.Model.Reports;
 using SolsaVels.Profiler.Client.Model.Sessions;
 using SolsaVels.Profiler.Client.Services;
+using SolsaVels.Profiler.Client.SessionExplorer;
 using Newtonsoft.Json.Linq;
 
 namespace SolsaVels.Profiler.Client.Model

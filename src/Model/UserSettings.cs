@@ -1,14 +1,21 @@
 /*
  * Mutable set of per-user settings that can be serialized to XML or JSON, with one lazily created
- * shared instance in Default. Default is marked ignored by both serializers. Within this class,
- * Default is only ever filled with a new instance holding type defaults. Other code reads flags
+ * shared instance in Default. Default is marked ignored by both serializers. Default is read back
+ * from the JSON file in the user's settings folder, or, on the first start, created with its
+ * defaults and saved there, so that UserId is kept. Save writes it back. Other code reads flags
  * from it, as TrackingService does with AvoidTrackingFeaturesUsage.
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
+using SolsaVels.Profiler.BackEnd;
 using SolsaVels.Profiler.BackEnd.Events;
+using SolsaVels.Profiler.BackEnd.Profiles;
+using SolsaVels.Profiler.Client.Model.Filtering;
+using SolsaVels.Profiler.Client.Model.RemoteConnections;
 using SolsaVels.Profiler.Client.Services.WebApi;
 
 namespace SolsaVels.Profiler.Client.Model
@@ -19,10 +26,52 @@ namespace SolsaVels.Profiler.Client.Model
         #region Fields
 
         /// <summary>
-        /// Backing field for Default; it is created on first read with every property at its type
-        /// default (false, 0, null).
+        /// Backing field for Default; it is read from the settings file on first read.
         /// </summary>
         private static UserSettings defaultSettings;
+
+        /// <summary>
+        /// The port the profiled applications send to when nothing else is set.
+        /// </summary>
+        private const int DefaultListenPort = 22897;
+
+        /// <summary>
+        /// Type names are written for the filters, which are held by their interface.
+        /// </summary>
+        private static readonly JsonSerializerSettings SerializerSettings = new JsonSerializerSettings
+        {
+            TypeNameHandling = TypeNameHandling.Auto,
+            ObjectCreationHandling = ObjectCreationHandling.Replace,
+            Formatting = Formatting.Indented
+        };
+
+        public UserSettings()
+        {
+            Configuration = new BackendConfiguration();
+            ListenPort = DefaultListenPort;
+            UserId = Guid.NewGuid();
+            Filters = new List<IFilter>();
+            ConnectionInfo = new List<ConnectionInfo>();
+            RemoteConnections = new List<PersistentRemoteConnection>();
+        }
+
+        public BackendConfiguration Configuration { get; set; }
+        public int ListenPort { get; set; }
+        public bool AutoUpdate { get; set; }
+        public Guid UserId { get; set; }
+        public List<IFilter> Filters { get; set; }
+        public List<ConnectionInfo> ConnectionInfo { get; set; }
+        public List<PersistentRemoteConnection> RemoteConnections { get; set; }
+
+        /// <summary>
+        /// The connection chosen in the connections dialog, or null.
+        /// </summary>
+        [XmlIgnore]
+        [JsonIgnore]
+        public ConnectionInfo CurrentConnection
+        {
+            get { return ConnectionInfo.FirstOrDefault(x => x.IsSelected); }
+        }
 
 		public bool AvoidTrackingFeaturesUsage { get; set; }
 		/// <summary>
@@ -101,8 +150,27 @@ namespace SolsaVels.Profiler.Client.Model
         {
             // The ?? assignment creates the instance on first read and returns that same instance
             // afterwards.
-            get { return defaultSettings ?? (defaultSettings = new UserSettings()); }
+            get { return defaultSettings ?? (defaultSettings = Load()); }
 	    }
+
+        private static string FileName
+        {
+            get { return Path.Combine(Profile.SettingsDirectory, "UserSettings.json"); }
+        }
+
+        private static UserSettings Load()
+        {
+            if (File.Exists(FileName))
+                return JsonConvert.DeserializeObject<UserSettings>(File.ReadAllText(FileName), SerializerSettings);
+            var settings = new UserSettings();
+            settings.Save();
+            return settings;
+        }
+
+        public void Save()
+        {
+            File.WriteAllText(FileName, JsonConvert.SerializeObject(this, SerializerSettings));
+        }
 
         #endregion
 	}

@@ -80,7 +80,7 @@ namespace SolsaVels.Profiler.Client.Services
 		{
 			var message = Profile.CurrentProfileDisplayName + " requires a valid license. If you requested a trial, please check your email for a trial license.";
 
-			using (var dialog = new LicensePromptPresenter(isTrial: true))
+			using (var dialog = new LicensePromptPresenter(isCanRequestTrial: true))
 				return dialog.ShowDialog(LicensingDescription.LocalLicenseFile, message) == true;
 		}
 

@@ -12,6 +12,7 @@ using Caliburn.Core;
 using Caliburn.PresentationFramework;
 using SolsaVels.Profiler.BackEnd.Bridge;
 using SolsaVels.Profiler.Client.Model;
+using SolsaVels.Profiler.Client.SessionExplorer;
 
 namespace SolsaVels.Profiler.Client.Services
 {

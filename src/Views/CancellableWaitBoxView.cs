@@ -1,5 +1,5 @@
 /*
- * A dialog window showing only an image; the constructor just loads its XAML markup.
+ * A dialog window showing the progress of a file load; the constructor just loads its XAML markup.
  */
 using System.Windows.Controls;
 using SolsaVels.Profiler.Client.Controls;

@@ -1,5 +1,5 @@
 /*
- * A user control with empty markup; the constructor only loads that XAML through
+ * A user control drawing one row of the session diff; the constructor only loads that XAML through
  * InitializeComponent.
  */
 using System.Windows.Controls;

@@ -1,10 +1,9 @@
 /*
- * A dialog window, named DiffViewWindow in its markup, with no content; the constructor only loads
- * that XAML through InitializeComponent.
+ * A dialog window, named DiffViewWindow in its markup, showing two sessions side by side; the
+ * constructor only loads that XAML through InitializeComponent.
  */
 using System.Windows.Controls;
 using SolsaVels.Profiler.Client.Controls;
-using SolsaVels.Profiler.Client.Messages;
 using SolsaVels.Profiler.Client.Model;
 using Caliburn.Core;
 

@@ -1,7 +1,15 @@
 /*
- * Code-behind for the main menu, which only loads its markup on construction.
+ * Code-behind for the main menu. The commands of the container and the model's own actions are
+ * bound in its markup; the items that first ask for a file name, and the settings dialog, are
+ * handled here.
  */
+using System.Windows;
 using System.Windows.Controls;
+using Microsoft.Practices.ServiceLocation;
+using Microsoft.Win32;
+using SolsaVels.Profiler.BackEnd.Profiles;
+using SolsaVels.Profiler.Client.Commands;
+using SolsaVels.Profiler.Client.Model;
 
 namespace SolsaVels.Profiler.Client.Views
 {
@@ -10,9 +18,47 @@ namespace SolsaVels.Profiler.Client.Views
 	/// </summary>
 	public partial class MainMenu : UserControl
 	{
+		private const string SavedFileFilter = "Profiler Output (.prof)|*.prof|All files (*.*)|*.*";
+
 		public MainMenu()
 		{
 			InitializeComponent();
+		}
+
+		private static ApplicationModel Model
+		{
+			get { return ServiceLocator.Current.GetInstance<ApplicationModel>(); }
+		}
+
+		private void OpenClick(object sender, RoutedEventArgs e)
+		{
+			var dialog = new OpenFileDialog { Filter = SavedFileFilter, Title = Profile.CurrentProfileDisplayName };
+			if (dialog.ShowDialog() == true)
+				ServiceLocator.Current.GetInstance<LoadFile>().Load(dialog.FileName);
+		}
+
+		private void SaveClick(object sender, RoutedEventArgs e)
+		{
+			var dialog = new SaveFileDialog { Filter = SavedFileFilter, Title = Profile.CurrentProfileDisplayName };
+			if (dialog.ShowDialog() == true)
+				Model.SaveModel(dialog.FileName);
+		}
+
+		private void ExportXmlClick(object sender, RoutedEventArgs e)
+		{
+			var dialog = new SaveFileDialog { Filter = "Profiler Output Export (.xml)|*.xml", Title = Profile.CurrentProfileDisplayName };
+			if (dialog.ShowDialog() == true)
+				Model.ExportModelAsXml(dialog.FileName);
+		}
+
+		private void SettingsClick(object sender, RoutedEventArgs e)
+		{
+			new SettingsPresenter(UserSettings.Default).ShowDialog();
+		}
+
+		private void ExitClick(object sender, RoutedEventArgs e)
+		{
+			Application.Current.MainWindow.Close();
 		}
 	}
 }

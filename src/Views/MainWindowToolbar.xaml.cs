@@ -1,5 +1,6 @@
 /*
- * Code-behind for the main window toolbar, which only loads its markup on construction.
+ * Code-behind for the main window toolbar, which only loads its markup on construction; its
+ * buttons are bound in the markup.
  */
 using System.Windows.Controls;
 

@@ -79,6 +79,8 @@ namespace SolsaVels.Profiler.Client.Infrastructure.AutoUpdate
                     ZipEntry e;
                     while ((e = s.GetNextEntry()) != null)
                     {
+                        if (e.IsDirectory)
+                            continue;
                         if (".config".Equals(Path.GetExtension(e.Name), StringComparison.InvariantCultureIgnoreCase))
                         {
                             continue;
@@ -91,12 +93,11 @@ namespace SolsaVels.Profiler.Client.Infrastructure.AutoUpdate
                         }
                         if (File.Exists(fileToCreate))
                             File.Delete(fileToCreate);
+                        Directory.CreateDirectory(Path.GetDirectoryName(fileToCreate));
                         using (FileStream fw = File.Create(fileToCreate))
                         {
-                            var buffer = new byte[s.Length];
-                            totalSizeOfFiles += buffer.Length;
-                            s.Read(buffer, 0, (int)s.Length);
-                            fw.Write(buffer, 0, buffer.Length);
+                            s.CopyTo(fw);
+                            totalSizeOfFiles += (int)fw.Length;
                         }
                         filesList.Add(e.Name);
                     }
@@ -141,6 +142,6 @@ namespace SolsaVels.Profiler.Client.Infrastructure.AutoUpdate
 
         #endregion
 
-		private static readonly ILog log = LogManager.GetLogger(typeof(App));
+		private static readonly ILog log = LogManager.GetLogger(typeof(AutoUpdateTask));
 	}
 }

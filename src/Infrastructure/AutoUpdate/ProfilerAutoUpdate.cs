@@ -124,6 +124,6 @@ namespace SolsaVels.Profiler.Client.Infrastructure.AutoUpdate
 			return Path.Combine(mainModulePath ?? string.Empty, "AutoUpdate");
 		}
 
-		private static readonly ILog log = LogManager.GetLogger(typeof(App));
+		private static readonly ILog log = LogManager.GetLogger(typeof(ProfilerAutoUpdate));
 	}
 }

@@ -2,6 +2,7 @@ namespace SolsaVels.Profiler.Client.Model.Filtering
 {
     using System;
     using System.Collections.ObjectModel;
+    using System.Linq;
     using Caliburn.Core;
     using SolsaVels.Profiler.BackEnd.Bridge;
 
@@ -11,7 +12,7 @@ namespace SolsaVels.Profiler.Client.Model.Filtering
 
         public FilterServiceModel()
         {
-            Filters = new ObservableCollection<IFilter>();
+            Filters = new ObservableCollection<IFilter>(UserSettings.Default.Filters);
         }
         public bool FilterClosedSession(IFilterableSessionSnapshot session)
         {
@@ -42,7 +43,7 @@ namespace SolsaVels.Profiler.Client.Model.Filtering
         public void PersistFilters()
         {
             UserSettings.Default.Filters.Clear();
-            UserSettings.Default.Filters.AddRange(Filters);
+            UserSettings.Default.Filters.AddRange(Filters.Where(filter => !(filter is FilterByStarredSessions)));
             UserSettings.Default.Save();
         }
 

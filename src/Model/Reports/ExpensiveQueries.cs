@@ -196,9 +196,9 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 
 		public void Sort(string columnName)
 		{
-			CurrentSort.SortColumnResolver = queryColumnResolvers.Resolve(columnName);
+			CurrentSort.SortColumnResolver = registry.Resolve(columnName);
 			CurrentSort.ColumnName = columnName;
-			unfilteredQueries = new ObservableCollection<QueryAggregation>(queryAggregationSorter.Sort(unfilteredQueries, CurrentSort));
+			unfilteredQueries = new ObservableCollection<QueryAggregation>(sorter.Sort(unfilteredQueries, CurrentSort));
 			unfilteredQueries.CollectionChanged += UnfilteredQueriesOnCollectionChanged;
 
 			NotifyOfPropertyChange("CurrentSort");
@@ -209,7 +209,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 		{
 			if (CurrentSort.IsUndefined == false)
 			{
-				unfilteredQueries = new ObservableCollection<QueryAggregation>(queryAggregationSorter.Sort(unfilteredQueries, CurrentSort));
+				unfilteredQueries = new ObservableCollection<QueryAggregation>(sorter.Sort(unfilteredQueries, CurrentSort));
 				unfilteredQueries.CollectionChanged += UnfilteredQueriesOnCollectionChanged;
 				NotifyOfPropertyChange("FilteredQueries");
 			}

@@ -86,7 +86,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
             }
             StatementsByMethod.Clear();
             currentMethod = null;
-            NotifyOfPropertyChange("StatementsByIsolationLevel");
+            NotifyOfPropertyChange("StatementsByMethod");
             NotifyOfPropertyChange("CurrentMethod");
         }
 

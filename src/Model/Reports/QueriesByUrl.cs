@@ -366,7 +366,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 			foreach (IQueryAggregationSnapshot statement in snapshot.Statements)
 			{
 				var shot = statement;
-				var existingStatement = Statements.Where(item => item.RawSql == shot.RawSql).FirstOrDefault();
+				var existingStatement = unfilteredStatements.Where(item => item.RawSql == shot.RawSql).FirstOrDefault();
 				if (existingStatement == null)
 				{
 					existingStatement = QueryAggregation.CreateFrom(statement);
@@ -423,7 +423,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 		{
 			CurrentSort.IsUndefined = true;
 			CurrentSort.ColumnName = "";
-			unfilteredStatements = unsortedStatements;
+			unfilteredStatements = new BindableCollection<QueryAggregation>(unsortedStatements);
 			unfilteredStatements.CollectionChanged += UnfilteredStatementsOnCollectionChanged;
 			NotifyOfPropertyChange(() => CurrentSort);
 			NotifyOfPropertyChange(() => Statements);

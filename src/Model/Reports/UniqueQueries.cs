@@ -152,9 +152,9 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 
         public void Sort(string columnName)
         {
-            CurrentSort.SortColumnResolver = SortColumnResolverFactory.Resolve(columnName);
+            CurrentSort.SortColumnResolver = registry.Resolve(columnName);
             CurrentSort.ColumnName = columnName;
-            unfilteredQueries = new ObservableCollection<QueryAggregation>(Sorter.Sort(unfilteredQueries, CurrentSort));
+            unfilteredQueries = new ObservableCollection<QueryAggregation>(sorter.Sort(unfilteredQueries, CurrentSort));
             unfilteredQueries.CollectionChanged += UnfilteredQueriesOnCollectionChanged;
 
             NotifyOfPropertyChange("CurrentSort");
@@ -165,7 +165,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
         {
             if (!CurrentSort.IsUndefined)
             {
-                unfilteredQueries = new ObservableCollection<QueryAggregation>(Sorter.Sort(unfilteredQueries, CurrentSort));
+                unfilteredQueries = new ObservableCollection<QueryAggregation>(sorter.Sort(unfilteredQueries, CurrentSort));
                 unfilteredQueries.CollectionChanged += UnfilteredQueriesOnCollectionChanged;
 
                 NotifyOfPropertyChange("FilteredQueries");

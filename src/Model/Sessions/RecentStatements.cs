@@ -15,6 +15,7 @@ using SolsaVels.Profiler.BackEnd.Bridge;
 using SolsaVels.Profiler.Client.Model.Filtering;
 using SolsaVels.Profiler.Client.Model.Sorting;
 using SolsaVels.Profiler.Client.Services;
+using SolsaVels.Profiler.Client.SessionExplorer;
 
 namespace SolsaVels.Profiler.Client.Model.Sessions
 {

@@ -319,6 +319,8 @@ namespace SolsaVels.Profiler.Client.Model.Sessions
 		public void RenameByBackend(string newName)
 		{
 			nameFromBackend = newName;
+			NotifyOfPropertyChange("Name");
+			NotifyOfPropertyChange("ShortDescription");
 		}
 
 		public void Activate()

@@ -149,7 +149,8 @@ namespace SolsaVels.Profiler.Client.Model.Sessions
 		/// </summary>
 		private void BuildFilteredView()
 		{
-			filteredView = unfilteredStatements.Where(x => filter.FilterStatement(x)).ToList();
+			unsortedfilteredView = unfilteredStatements.Where(x => filter.FilterStatement(x)).ToList();
+			filteredView = CurrentSort.IsUndefined ? unsortedfilteredView : sorter.Sort(unsortedfilteredView, CurrentSort);
 			
 			StatementCount = filteredView.Count;
 		}
@@ -185,6 +186,8 @@ namespace SolsaVels.Profiler.Client.Model.Sessions
 
 		public void Sort(string columnName)
 		{
+			if (filteredView == null)
+				BuildFilteredView();
 			if (CurrentSort.IsUndefined)
 			{
 				unsortedfilteredView = filteredView;

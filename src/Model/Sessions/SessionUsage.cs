@@ -95,6 +95,8 @@ namespace SolsaVels.Profiler.Client.Model.Sessions
 			EntitiesLoaded = snapshot.EntitiesLoaded;
 			aggregatedAlerts = snapshot.AggregatedAlerts;
 			unsortedAlerts = snapshot.AggregatedAlerts;
+			if (CurrentSort.IsUndefined == false)
+				aggregatedAlerts = sorter.Sort(aggregatedAlerts.ToList(), CurrentSort).ToDictionary(x => x.Key, x => x.Value);
 			NotifyOfPropertyChange("AggregatedAlerts");
 			NotifyOfPropertyChange("TotalNumberOfAlerts");
 		}

@@ -18,13 +18,13 @@ namespace SolsaVels.Profiler.Client.Model.Sorting
 			var severityX = 0;
 			foreach (var alert in alertsX)
 			{
-				severityX = (int) alert.Severity;
+				severityX = Math.Max(severityX, (int) alert.Severity);
 			}
 
 			var severityY = 0;
 			foreach (var alert in alertsY)
 			{
-				severityY = (int) alert.Severity;
+				severityY = Math.Max(severityY, (int) alert.Severity);
 			}
 
 			return severityX - severityY;

@@ -45,9 +45,9 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan
                                 AllProperties =
                                 {
                                     {"Id", reader["id"].ToString()},
-                                    {"SelectType", (string) reader["select_type"]},
-                                    {"Table", (string) reader["table"]},
-                                    {"Type", (string) reader["Type"]},
+                                    {"SelectType", reader["select_type"] as string},
+                                    {"Table", reader["table"] as string},
+                                    {"Type", reader["Type"] as string},
                                     {
                                         "PossibleKeys", reader["possible_keys"] == DBNull.Value
                                                             ? null
@@ -55,7 +55,7 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan
                                     },
                                     {"Key", reader["key"] == DBNull.Value ? null : (string) reader["key"]},
                                     {"Ref", reader["ref"] == DBNull.Value ? null : (string) reader["ref"]},
-                                    {"Extra", (string) reader["extra"]}
+                                    {"Extra", reader["extra"] as string}
                                 }
 
                             };
@@ -115,16 +115,15 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan
         }
 
         /// <summary>
-        /// Every row step has a "Ref" key, even when its value is null, so a plain previous step
-        /// always supplies its own ref. The current row's ref is used only when previous is a JOIN
-        /// step, whose AllProperties is empty.
+        /// Every row step has a "Ref" key, even when its value is null, so the joined (current)
+        /// row always supplies its own ref.
         /// </summary>
         private string GetValue(QueryPlanStep cur, QueryPlanStep prev)
         {
             string val;
-            if (prev.AllProperties.TryGetValue("Ref", out val))
-                return val;
             if (cur.AllProperties.TryGetValue("Ref", out val))
+                return val;
+            if (prev.AllProperties.TryGetValue("Ref", out val))
                 return val;
             return null;
         }

@@ -2,8 +2,8 @@
  * Runs PostgreSQL EXPLAIN in a rolled-back transaction and parses its text output line by line
  * into a plan tree. GetPlanInternal gathers the rows into one string, and GetPlan walks it,
  * keeping the most recently created step as currentStep. A line with "->" starts a new step, whose
- * parent is found by its indentation through FindMatchingLevel. A line with ": (" adds a property
- * to the current step, and any other line names it.
+ * parent is found by its indentation through FindMatchingLevel. A line with ": " adds a property
+ * to the current step, the first line names the root, and any other line is skipped.
  */
 using System.Data;
 using System.IO;
@@ -34,13 +34,13 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan
             while ((line = stringReader.ReadLine()) != null)
             {
                 // A detail line such as "Hash Cond: (a.id = b.id)" sets the property "Hash Cond"
-                // to "a.id = b.id" on the current step.
-                if(line.Contains(": ("))
+                // to "a.id = b.id" on the current step, and "Sort Key: a.id" sets "Sort Key".
+                if(line.Contains(": "))
                 {
-                    string[] parts = line.Trim().Split(new string[] { ": (" }, 2, System.StringSplitOptions.RemoveEmptyEntries);
+                    string[] parts = line.Trim().Split(new string[] { ": " }, 2, System.StringSplitOptions.RemoveEmptyEntries);
                     string value = parts[1].Trim();
-                    if (value.EndsWith(")"))
-                        value = value.Substring(0, value.Length - 1);
+                    if (value.StartsWith("(") && value.EndsWith(")"))
+                        value = value.Substring(1, value.Length - 2);
                     currentStep.VisibleProperties[parts[0]] = value;
                 }
                 else
@@ -54,8 +54,11 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan
                         var parentStep = currentStep.FindMatchingLevel(nestingLevel);
                         currentStep = new QueryPlanStep{ Level = nestingLevel};
                         parentStep.Add(currentStep);
-                        line = line.Substring(nestingLevel);
+                        line = line.Substring(nestingLevel + 2);
                     }
+                    // "SubPlan 1" and "InitPlan 1 (returns $0)" only head the steps below them.
+                    else if (returnValue.Name != null)
+                        continue;
 
                     var parts = line.Split(new[] {'('}, 2, System.StringSplitOptions.RemoveEmptyEntries);
                     currentStep.Name = parts[0].Trim();
@@ -73,6 +76,8 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan
                             if (value.EndsWith(")"))
                                 value = value.Substring(0, value.Length - 1);
                             currentStep.VisibleProperties[segmentParts[0]] = value;
+                            if (segmentParts[0] == "cost")
+                                currentStep.VisibleProperties["Cost"] = value.Substring(value.IndexOf("..") + 2);
                         }
                     }
 

@@ -1,17 +1,11 @@
 /*
- * A dialog window whose code-behind does nothing beyond loading its empty markup in the
- * constructor. Any behaviour comes from the DialogWindow base class, because nothing here uses the
- * imported filtering or model types.
+ * A dialog window whose code-behind does nothing beyond loading its markup in the constructor.
+ * Any behaviour comes from the markup and the DialogWindow base class.
  */
 using System.Windows;
 using System.Windows.Controls;
 using Caliburn.PresentationFramework.Triggers.Conventions;
-using SolsaVels.Profiler.BackEnd.Filtering;
-using SolsaVels.Profiler.BackEnd.Model;
-using SolsaVels.Profiler.BackEnd.ProfilingInformation;
 using SolsaVels.Profiler.Client.Controls;
-using SolsaVels.Profiler.Client.Filtering;
-using SolsaVels.Profiler.Client.Filtering.FilterRenderer;
 
 namespace SolsaVels.Profiler.Client.Views.Filtering
 {

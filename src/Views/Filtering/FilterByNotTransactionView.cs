@@ -1,5 +1,5 @@
 /*
- * A user control with empty markup; its constructor only loads that XAML.
+ * A user control whose constructor only loads its XAML.
  */
 using System.Windows.Controls;
 

@@ -1,6 +1,5 @@
 /*
- * A user control with empty markup; the constructor only loads that XAML through
- * InitializeComponent.
+ * A user control whose constructor only loads its XAML through InitializeComponent.
  */
 using System.Windows.Controls;
 

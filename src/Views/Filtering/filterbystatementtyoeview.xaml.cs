@@ -1,5 +1,5 @@
 /*
- * The user control FilterByNonDDLStatementsView; its constructor only loads its empty XAML markup.
+ * The user control FilterByNonDDLStatementsView; its constructor only loads its XAML markup.
  */
 using System.Windows.Controls;
 

@@ -23,7 +23,8 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan.SqlServer
 			"InternalInfo",
 			"Warnings",
 			"DefinedValues",
-			"StmtUseDb"
+			"StmtUseDb",
+			"Values"
 		};
 		public QueryPlanStep Generate(XElement element)
 		{

@@ -1,0 +1,20 @@
+namespace SolsaVels.Profiler.BackEnd.Infrastructure.Connections
+{
+	public class NpgsqlConnectionDefinition : IExternalConnectionDefinition
+	{
+		public string DisplayName
+		{
+			get { return "PostgreSQL"; }
+		}
+
+		public string ClassName
+		{
+			get { return "Npgsql.NpgsqlConnection, Npgsql"; }
+		}
+
+		public string AssemblyName
+		{
+			get { return "Npgsql"; }
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace SolsaVels.Profiler.BackEnd.Profiles
+{
+	public enum SupportedFeatures
+	{
+		Sql,
+		Entities,
+		ClassSize
+	}
+}

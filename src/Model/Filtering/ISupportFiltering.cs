@@ -1,0 +1,10 @@
+using System;
+
+namespace SolsaVels.Profiler.Client.Model
+{
+	public interface ISupportFiltering
+	{
+		bool FilteringSupported { get; }
+		void CallWhenFilteringSupportedChanged(Action action);
+	}
+}

@@ -1,0 +1,9 @@
+namespace SolsaVels.Profiler.Client.Model
+{
+	public interface INavigateItems
+	{
+		void NextItem();
+
+		void PreviousItem();
+	}
+}

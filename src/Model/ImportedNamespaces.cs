@@ -1,0 +1,27 @@
+/*
+ * Namespaces that files import while using nothing from them (StatementModel, StatementAlert,
+ * StatisticDetailsView, GoToSessionContextMenu). Declared here so that those using lines compile.
+ */
+namespace SolsaVels.Profiler.Client.TextEditor
+{
+}
+
+namespace SolsaVels.Profiler.Client.Presenters
+{
+}
+
+namespace SolsaVels.Profiler.Client.Model.Statistics
+{
+}
+
+namespace SolsaVels.Profiler.Client.Features.SettingsWindowFeatures
+{
+}
+
+namespace SolsaVels.Profiler.Client.Infrastructure.SettingsModels
+{
+}
+
+namespace SolsaVels.Profiler.Client.Services.Communications
+{
+}

@@ -1,0 +1,9 @@
+namespace SolsaVels.Profiler.Client.Services
+{
+	public enum DiffStatus
+	{
+		Matched,
+		Added,
+		Removed
+	}
+}
