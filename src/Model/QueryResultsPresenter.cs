@@ -37,6 +37,8 @@ namespace SolsaVels.Profiler.Client.Model
             this.trackingService = trackingService;
             this.queryExecuter.Error += DisplayError;
             Tables = new ObservableCollection<DataTableModel>();
+            // The view took this presenter as its DataContext before Tables and Statement were set.
+            NotifyOfPropertyChange(string.Empty);
         }
 
         public ObservableCollection<DataTableModel> Tables { private set; get; }

@@ -11,11 +11,16 @@ namespace SolsaVels.Profiler.Client.Services
 		{
 			get
 			{
-				Assembly profilerAssembly = typeof(Rhino.Licensing.LicenseValidator).Assembly;
+				Assembly profilerAssembly = typeof(LicensingDescription).Assembly;
 				using (Stream resourceStream = profilerAssembly.GetManifestResourceStream("SolsaVels.Profiler.Client.Key.public"))
-				using (StreamReader reader = new StreamReader(resourceStream))
 				{
-					return reader.ReadToEnd();
+					// The publisher's key is not part of the source: without it no licence validates.
+					if (resourceStream == null)
+						return null;
+					using (StreamReader reader = new StreamReader(resourceStream))
+					{
+						return reader.ReadToEnd();
+					}
 				}
 			}
 		}

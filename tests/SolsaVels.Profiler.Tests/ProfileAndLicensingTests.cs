@@ -11,7 +11,6 @@ using System.Threading;
 using Caliburn.PresentationFramework.Filters;
 using ICSharpCode.SharpZipLib.Zip;
 using NAppUpdate.Framework;
-using Rhino.Licensing;
 using SolsaVels.Profiler.BackEnd.Profiles;
 using SolsaVels.Profiler.Client.Infrastructure.AutoUpdate;
 using SolsaVels.Profiler.Client.Model;
@@ -62,25 +61,27 @@ namespace SolsaVels.Profiler.Tests
 		[Fact]
 		public void A_licence_file_of_any_content_is_refused()
 		{
-			var file = Path.GetTempFileName();
+			// Under Mono the user's settings folder, where license.xml is looked for, follows XDG_CONFIG_HOME.
+			var folder = Path.Combine(Path.GetTempPath(), "licence-" + Guid.NewGuid());
+			var previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
 			try
 			{
-				File.WriteAllText(file, "<license id='" + Guid.NewGuid() + "' expiration='2999-01-01T00:00:00' type='Standard' prof='" +
-					Profile.CurrentProfile + "'><name>Anyone</name></license>");
-				Assert.Throws<LicenseNotFoundException>(() => CreateProfilerValidator(file).AssertValidLicense());
-				File.Delete(file);
-				Assert.Throws<LicenseFileNotFoundException>(() => CreateProfilerValidator(file).AssertValidLicense());
+				Assert.False(new LicensingModel().ConfirmLicense(false));
+
+				File.WriteAllText(LicensingDescription.LocalLicenseFile, "<license id='" + Guid.NewGuid() +
+					"' expiration='2999-01-01T00:00:00' type='Standard' prof='" + Profile.CurrentProfile + "'><name>Anyone</name></license>");
+				var licensing = new LicensingModel();
+				Assert.False(licensing.ConfirmLicense(false));
+				licensing.UpdateLicenseInfo();
+				Assert.True(licensing.IsTrial);
+				Assert.Null(licensing.LicensedTo);
 			}
 			finally
 			{
-				File.Delete(file);
+				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
+				Directory.Delete(folder, true);
 			}
-		}
-
-		private static LicenseValidator CreateProfilerValidator(string licenseFile)
-		{
-			var type = typeof(ApplicationModel).Assembly.GetType("SolsaVels.Profiler.Client.Model.ProfilerLicenseValidator");
-			return (LicenseValidator)Activator.CreateInstance(type, "<RSAKeyValue/>", licenseFile);
 		}
 
 		[Fact]
@@ -258,9 +259,11 @@ namespace SolsaVels.Profiler.Tests
 		private sealed class LocalServer : IDisposable
 		{
 			private readonly HttpListener listener = new HttpListener();
+			private readonly Func<HttpListenerRequest, byte[]> respond;
 
 			public LocalServer(Func<HttpListenerRequest, byte[]> respond)
 			{
+				this.respond = respond;
 				var probe = new TcpListener(IPAddress.Loopback, 0);
 				probe.Start();
 				var port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -268,24 +271,32 @@ namespace SolsaVels.Profiler.Tests
 				var root = "http://127.0.0.1:" + port + "/";
 				listener.Prefixes.Add(root);
 				listener.Start();
-				new Thread(() =>
-				{
-					while (listener.IsListening)
-					{
-						try
-						{
-							var context = listener.GetContext();
-							var body = respond(context.Request);
-							context.Response.ContentLength64 = body.Length;
-							context.Response.OutputStream.Write(body, 0, body.Length);
-							context.Response.Close();
-						}
-						catch (Exception)
-						{
-						}
-					}
-				}) { IsBackground = true }.Start();
+				listener.BeginGetContext(OnRequest, null);
 				Environment.SetEnvironmentVariable(Profile.RootUrlVariable, root + "sql");
+			}
+
+			/// <summary>
+			/// Answers on a pool thread, with no thread of its own left waiting (Mono's test host
+			/// crashes when it has to abort one as it unloads).
+			/// </summary>
+			private void OnRequest(IAsyncResult result)
+			{
+				HttpListenerContext context;
+				try
+				{
+					context = listener.EndGetContext(result);
+					listener.BeginGetContext(OnRequest, null);
+				}
+				catch (Exception)
+				{
+					return;
+				}
+				var body = respond(context.Request);
+				// A kept-alive connection left open crashes the test host as well.
+				context.Response.KeepAlive = false;
+				context.Response.ContentLength64 = body.Length;
+				context.Response.OutputStream.Write(body, 0, body.Length);
+				context.Response.Close();
 			}
 
 			public void Dispose()

@@ -196,7 +196,7 @@ namespace SolsaVels.Profiler.Tests
 
 			var diff = new SessionDiffGenerator(selection.First, selection.Second).Generate();
 			Assert.Equal(new[] { DiffStatus.Matched, DiffStatus.Removed, DiffStatus.Added },
-			             diff.Statements.Select(diff.GetStatementStatus));
+			             diff.Statements.Select(x => diff.GetStatementStatus(x)).ToArray());
 		}
 
 		[Fact]
@@ -243,6 +243,13 @@ namespace SolsaVels.Profiler.Tests
 			Assert.Equal(new[] { "select b", "select a", "select c" }, Sql(statements));
 		}
 
+	}
+
+	/// <summary>
+	/// The rules under the session screens that need no bridge.
+	/// </summary>
+	public class SessionRulesTests
+	{
 		[Fact]
 		public void Alerts_sort_by_their_most_severe_alert()
 		{

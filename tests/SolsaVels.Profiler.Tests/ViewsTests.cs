@@ -67,7 +67,7 @@ namespace SolsaVels.Profiler.Tests
 			if (loaded != null)
 				return loaded;
 			var fileName = new AssemblyName(fullName).Name + ".dll";
-			var candidates = new[] { AppDomain.CurrentDomain.BaseDirectory, WpfReferenceFolder() }
+			var candidates = new[] { WpfReferenceFolder(), AppDomain.CurrentDomain.BaseDirectory }
 				.Select(folder => Path.Combine(folder, fileName))
 				.Where(File.Exists);
 			return fileName == "mscorlib.dll" || !candidates.Any()

@@ -146,6 +146,8 @@ namespace SolsaVels.Profiler.Client.Model.Connections
                                                     NotifyOfPropertyChange("HasNoConnections");
                                                 };
 			UserSettings.Default.ConnectionInfo.Apply(x => connections.Add(CreateViewModel(x)));
+			// The view read Connections and AvailableConnectionTypes before they were set.
+			NotifyOfPropertyChange(string.Empty);
 
 			var successfulDialogResult = base.ShowDialog();
 			if (successfulDialogResult.GetValueOrDefault())
