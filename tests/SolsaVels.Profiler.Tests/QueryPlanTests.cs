@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -202,21 +204,36 @@ namespace SolsaVels.Profiler.Tests
 			Assert.Empty(select.Children.Single().Children);
 		}
 
+		/// <summary>Hears the presenter's changes from the moment it becomes the DataContext, as a bound view does.</summary>
 		private sealed class FakeDialog : IDialogWindow
 		{
 			private readonly Func<object, bool?> show;
+			private object context;
+			public readonly List<string> Changed = new List<string>();
 			public FakeDialog(Func<object, bool?> show) { this.show = show; }
-			public object DataContext { get; set; }
+			public object DataContext
+			{
+				get { return context; }
+				set { context = value; ((INotifyPropertyChanged)value).PropertyChanged += (s, e) => Changed.Add(e.PropertyName); }
+			}
 			public string Title { get; set; }
 			public bool? ShowDialog() { return show(DataContext); }
 			public void Close(bool dialogResult) { }
 			public void Dispose() { }
+
+			/// <summary>A bound view re-reads the property: it was set after the view took the presenter.</summary>
+			public bool Refreshed(string property)
+			{
+				return Changed.Contains(property) || Changed.Contains("");
+			}
 		}
 
 		private static QueryResultsPresenter RunQuery(string sql)
 		{
 			var snapshot = new StatementSnapshot { FormattedSql = sql, FormattedSqlWithoutPrefix = sql, CanExecuteQuery = true };
-			var presenter = new QueryResultsPresenter(new FakeDialog(x => true), new QueryExecuter(snapshot), new NullTrackingService());
+			var dialog = new FakeDialog(x => true);
+			var presenter = new QueryResultsPresenter(dialog, new QueryExecuter(snapshot), new NullTrackingService());
+			Assert.True(dialog.Refreshed("Tables") && dialog.Refreshed("Statement"));
 			var saved = UserSettings.Default.ConnectionInfo.ToList();
 			UserSettings.Default.ConnectionInfo = new[] { Connection<NpgsqlConnectionDefinition>(Pg) }.ToList();
 			try
@@ -259,8 +276,10 @@ namespace SolsaVels.Profiler.Tests
 			try
 			{
 				var definition = Profile.Current.GetAvailableConnectionTypes().OfType<NpgsqlConnectionDefinition>().Single();
-				var edit = new EditConnectionPresenter(new FakeDialog(x =>
+				FakeDialog dialog = null;
+				var edit = new EditConnectionPresenter(dialog = new FakeDialog(x =>
 				{
+					Assert.True(dialog.Refreshed("Connections") && dialog.Refreshed("AvailableConnectionTypes"));
 					var presenter = (EditConnectionPresenter)x;
 					presenter.CurrentDefinition = definition;
 					presenter.AddConnection();
@@ -303,6 +322,9 @@ namespace SolsaVels.Profiler.Tests
 				{
 					bridge.Configuration.TempFolderPath = recordings;
 					var repository = new RemoteConnectionRepository(bridge, null);
+					var dialog = new FakeDialog(x => true);
+					Assert.Same(repository, new ConnectToProductionPresenter(dialog, repository).Repository);
+					Assert.True(dialog.Refreshed("Repository"));
 					var remote = repository.Connections.Single(x => x.Details.Port == port);
 					Assert.Equal("127.0.0.1:" + port, remote.Name);
 					Assert.True(repository.ConnectionsExist);

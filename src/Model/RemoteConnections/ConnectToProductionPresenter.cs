@@ -22,6 +22,8 @@ namespace SolsaVels.Profiler.Client.Model.RemoteConnections
 		public ConnectToProductionPresenter(IDialogWindow view, RemoteConnectionRepository repository) : base(view)
 		{
 			this.repository = repository;
+			// The view took this presenter as its DataContext before the repository was set.
+			NotifyOfPropertyChange("Repository");
 		}
 
 		public string Host
