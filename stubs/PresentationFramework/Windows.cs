@@ -22,3 +22,35 @@ namespace System.Windows
 	{
 	}
 }
+
+namespace System.Windows
+{
+	public class Window : FrameworkElement
+	{
+	}
+}
+
+namespace System.Windows.Controls
+{
+	public class WebBrowser : FrameworkElement
+	{
+	}
+}
+
+namespace System.Windows
+{
+	public enum ResourceDictionaryLocation
+	{
+		None,
+		SourceAssembly,
+		ExternalAssembly
+	}
+
+	[AttributeUsage(AttributeTargets.Assembly)]
+	public sealed class ThemeInfoAttribute : Attribute
+	{
+		public ThemeInfoAttribute(ResourceDictionaryLocation themeDictionaryLocation, ResourceDictionaryLocation genericDictionaryLocation)
+		{
+		}
+	}
+}

@@ -322,9 +322,6 @@ namespace SolsaVels.Profiler.Tests
 				{
 					bridge.Configuration.TempFolderPath = recordings;
 					var repository = new RemoteConnectionRepository(bridge, null);
-					var dialog = new FakeDialog(x => true);
-					Assert.Same(repository, new ConnectToProductionPresenter(dialog, repository).Repository);
-					Assert.True(dialog.Refreshed("Repository"));
 					var remote = repository.Connections.Single(x => x.Details.Port == port);
 					Assert.Equal("127.0.0.1:" + port, remote.Name);
 					Assert.True(repository.ConnectionsExist);

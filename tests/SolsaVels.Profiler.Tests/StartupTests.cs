@@ -2,8 +2,15 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using SolsaVels.Profiler.BackEnd.Bridge;
+using SolsaVels.Profiler.Client.Model;
+using SolsaVels.Profiler.Client.Model.Visitors;
 using SolsaVels.Profiler.Client.Startup;
+using SolsaVels.Profiler.Client.Tracking;
 using Xunit;
+
+// The tests share the user's settings, the console and the static start-up arguments: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace SolsaVels.Profiler.Tests
 {
@@ -77,6 +84,56 @@ namespace SolsaVels.Profiler.Tests
 
 			var output = CaptureConsole(() => Assert.Equal(-2, new ShutdownCommand(port).Execute()));
 			Assert.Contains("Could not shut down profiling!", output);
+		}
+
+		[Fact]
+		public void Command_line_mode_stops_at_the_licence_check()
+		{
+			UserSettings.Default.AvoidTrackingFeaturesUsage = true;
+			var command = StartupParser.ParseCommandLineArguments(new[] { "/CmdLineMode", "/InputFile:none.prof", "/File:none.xml" });
+
+			var output = CaptureConsole(() => Assert.Equal(-5, command.Execute()));
+			Assert.Contains("Invalid license, cannot start profiling", output);
+			Assert.False(File.Exists("none.xml"));
+		}
+
+		[Fact]
+		public void Command_line_steps_behind_the_licence_check_report_the_sessions_of_a_saved_file()
+		{
+			var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+			Directory.CreateDirectory(folder);
+			var input = Path.Combine(folder, "saved.prof");
+			var report = Path.Combine(folder, "report.xml");
+			AppenderFeed.WriteFile(input, AppenderFeed.Opened("s1", "Checkout"),
+				AppenderFeed.Statement("s1", "select * from Orders where Id = 7"), AppenderFeed.Closed("s1"));
+			try
+			{
+				// The steps of CommandLineCommand.Execute after its licence check, in its order.
+				using (var bridge = new BackendBridge())
+				{
+					bridge.Configuration.TempFolderPath = folder;
+					var model = new ApplicationModel(bridge);
+					model.Initialize(new NullTrackingService());
+					bridge.Initialize();
+					bridge.Bus.Start();
+					var fileId = bridge.StartLoadFromFile(input);
+					AppenderFeed.WaitUntil(() => bridge.GetLoadFileStatus(fileId).Complete);
+					Assert.Null(bridge.GetLoadFileStatus(fileId).ExceptionMessage);
+					bridge.Bus.WaitForAllMessages();
+					foreach (var dispatcherOperation in model.SessionPresenter.PendingOperations)
+						dispatcherOperation.Wait();
+					new ForcePollVisitor().Visit(model);
+					model.ExportModelAsXml(report);
+					model.Dispose();
+				}
+				var xml = File.ReadAllText(report);
+				Assert.Contains("Checkout", xml);
+				Assert.Contains("select * from Orders where Id = 7", xml);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
 		}
 	}
 }
