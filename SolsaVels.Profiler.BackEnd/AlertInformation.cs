@@ -3,9 +3,9 @@ namespace SolsaVels.Profiler.BackEnd
 	public enum Severity
 	{
 		/// <summary>Shown as a suggestion.</summary>
-		Warning,
+		Warning = 1,
 		/// <summary>Shown as a warning.</summary>
-		Error,
+		Error = 2,
 	}
 
 	/// <summary>An alert raised on a statement. Equal content means equal (it is used as a dictionary key).</summary>
