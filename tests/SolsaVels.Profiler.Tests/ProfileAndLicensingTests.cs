@@ -51,7 +51,8 @@ namespace SolsaVels.Profiler.Tests
 				var result = ConnectionBuilder.BuildConnectionFromInfo(new ConnectionInfo
 				{
 					ConnectionString = "Server=127.0.0.1",
-					ConnectionTypeName = definition.ClassName
+					ConnectionTypeName = definition.ClassName,
+					FullPathToAssembly = QueryPlanTests.ProviderAssembly(definition)
 				});
 				Assert.True(result.WasSuccessful, definition.ClassName + ": " + result.Error);
 				Assert.IsAssignableFrom<IDbConnection>(result.Connection);

@@ -48,7 +48,14 @@ namespace SolsaVels.Profiler.Tests
 		private static ConnectionInfo Connection<T>(string connectionString) where T : IConnectionDefinition
 		{
 			var definition = Profile.Current.GetAvailableConnectionTypes().OfType<T>().Single();
-			return new ConnectionInfo { ConnectionTypeName = definition.ClassName, ConnectionString = connectionString, IsSelected = true };
+			return new ConnectionInfo { ConnectionTypeName = definition.ClassName, FullPathToAssembly = ProviderAssembly(definition), ConnectionString = connectionString, IsSelected = true };
+		}
+
+		/// <summary>The provider's assembly file beside the tests, as the connection dialog's Browse picks it.</summary>
+		internal static string ProviderAssembly(IConnectionDefinition definition)
+		{
+			var external = definition as IExternalConnectionDefinition;
+			return external == null ? null : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, external.AssemblyName + ".dll");
 		}
 
 		/// <summary>
@@ -284,6 +291,7 @@ namespace SolsaVels.Profiler.Tests
 					presenter.CurrentDefinition = definition;
 					presenter.AddConnection();
 					presenter.Connections[0].ConnectionString = Pg;
+					presenter.Connections[0].FullPathToAssembly = ProviderAssembly(definition);
 					return true;
 				}), new NullTrackingService());
 				Assert.True(edit.ShowDialog());

@@ -9,7 +9,7 @@ namespace SolsaVels.Profiler.BackEnd.Infrastructure.Connections
 
 		public string ClassName
 		{
-			get { return "MySqlConnector.MySqlConnection, MySqlConnector"; }
+			get { return "MySqlConnector.MySqlConnection"; }
 		}
 
 		public string AssemblyName

@@ -9,7 +9,7 @@ namespace SolsaVels.Profiler.BackEnd.Infrastructure.Connections
 
 		public string ClassName
 		{
-			get { return "Npgsql.NpgsqlConnection, Npgsql"; }
+			get { return "Npgsql.NpgsqlConnection"; }
 		}
 
 		public string AssemblyName

@@ -9,7 +9,7 @@ namespace SolsaVels.Profiler.BackEnd.Infrastructure.Connections
 
 		public string ClassName
 		{
-			get { return "Oracle.ManagedDataAccess.Client.OracleConnection, Oracle.ManagedDataAccess"; }
+			get { return "Oracle.ManagedDataAccess.Client.OracleConnection"; }
 		}
 
 		public string AssemblyName
