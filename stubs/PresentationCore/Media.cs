@@ -73,3 +73,73 @@ namespace System.Windows.Media
 		public static SolidColorBrush Blue { get { return new SolidColorBrush(Colors.Blue); } }
 	}
 }
+
+namespace System.Windows
+{
+	public class UIElement
+	{
+		protected virtual void OnRender(Media.DrawingContext drawingContext)
+		{
+		}
+	}
+
+	public class RoutedEventArgs : EventArgs
+	{
+	}
+
+	public struct Duration
+	{
+		public Duration(TimeSpan timeSpan)
+		{
+			TimeSpan = timeSpan;
+		}
+
+		public TimeSpan TimeSpan { get; private set; }
+	}
+}
+
+namespace System.Windows.Input
+{
+	public class KeyEventArgs : EventArgs
+	{
+	}
+
+	public delegate void KeyEventHandler(object sender, KeyEventArgs e);
+}
+
+namespace System.Windows.Media
+{
+	public class Pen
+	{
+	}
+
+	public abstract class DrawingContext
+	{
+	}
+
+	public class ScaleTransform
+	{
+	}
+}
+
+namespace System.Windows.Input
+{
+	public class MouseEventArgs : RoutedEventArgs
+	{
+	}
+
+	public class MouseButtonEventArgs : MouseEventArgs
+	{
+	}
+
+	public class MouseWheelEventArgs : MouseEventArgs
+	{
+	}
+}
+
+namespace System.Windows
+{
+	public class TextDecorationCollection
+	{
+	}
+}
