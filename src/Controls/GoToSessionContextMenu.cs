@@ -1,5 +1,6 @@
 using SolsaVels.Profiler.Client.Model;
 using SolsaVels.Profiler.Client.Model.Sessions;
+using SolsaVels.Profiler.Client.Presenters;
 using SolsaVels.Profiler.Client.Views;
 using Microsoft.Practices.ServiceLocation;
 

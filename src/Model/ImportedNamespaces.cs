@@ -1,6 +1,7 @@
 /*
  * Namespaces that files import while using nothing from them (StatementModel, StatementAlert,
- * StatisticDetailsView, GoToSessionContextMenu). Declared here so that those using lines compile.
+ * StatisticDetailsView, GoToSessionContextMenu, DiffView and the filter views). Declared here so
+ * that those using lines compile.
  */
 namespace SolsaVels.Profiler.Client.TextEditor
 {
@@ -23,5 +24,17 @@ namespace SolsaVels.Profiler.Client.Infrastructure.SettingsModels
 }
 
 namespace SolsaVels.Profiler.Client.Services.Communications
+{
+}
+
+namespace SolsaVels.Profiler.Client.Messages
+{
+}
+
+namespace SolsaVels.Profiler.Client.Filtering.FilterRenderer
+{
+}
+
+namespace SolsaVels.Profiler.Client.Model.Filtering.Capabilities
 {
 }

@@ -4,6 +4,7 @@
  */
 using System.Windows;
 using System.Windows.Controls;
+using SolsaVels.Profiler.Client.Model.Statistics;
 
 namespace SolsaVels.Profiler.Client.Views
 {

@@ -5,7 +5,12 @@
 using System.Windows;
 using System.Windows.Controls;
 using Caliburn.PresentationFramework.Triggers.Conventions;
+using SolsaVels.Profiler.BackEnd.Filtering;
+using SolsaVels.Profiler.BackEnd.Model;
+using SolsaVels.Profiler.BackEnd.ProfilingInformation;
 using SolsaVels.Profiler.Client.Controls;
+using SolsaVels.Profiler.Client.Filtering;
+using SolsaVels.Profiler.Client.Filtering.FilterRenderer;
 
 namespace SolsaVels.Profiler.Client.Views.Filtering
 {
