@@ -132,7 +132,7 @@ namespace SolsaVels.Profiler.Client.Model.Sessions
 			foreach (var statementSnapshot in snapshots)
 			{
 				anyNew = true;
-				statementModel = Statements.Where(model => model.Id == statementSnapshot.StatementId).FirstOrDefault();
+				statementModel = unfilteredStatements.Where(model => model.Id == statementSnapshot.StatementId).FirstOrDefault();
 				if (statementModel == null)
 				{
 					unfilteredStatements.Add(
