@@ -25,6 +25,7 @@ namespace SolsaVels.Profiler.Client.Commands
 			{
 				var dialog = new OpenFileDialog
 				             	{
+				             		Filter = "Profiler Output (.prof)|*.prof|All files (*.*)|*.*",
 				             		Title = Profile.CurrentProfileDisplayName
 				             	};
 				// A cancelled or closed dialog returns false or null, so nothing is loaded.

@@ -1,14 +1,13 @@
 /*
  * Code-behind for the main menu. The commands of the container and the model's own actions are
- * bound in its markup; the items that first ask for a file name, and the settings dialog, are
- * handled here.
+ * bound in its markup; saving and the XML export, which first ask for a file name, and the settings
+ * dialog are handled here.
  */
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Practices.ServiceLocation;
 using Microsoft.Win32;
 using SolsaVels.Profiler.BackEnd.Profiles;
-using SolsaVels.Profiler.Client.Commands;
 using SolsaVels.Profiler.Client.Model;
 
 namespace SolsaVels.Profiler.Client.Views
@@ -18,8 +17,6 @@ namespace SolsaVels.Profiler.Client.Views
 	/// </summary>
 	public partial class MainMenu : UserControl
 	{
-		private const string SavedFileFilter = "Profiler Output (.prof)|*.prof|All files (*.*)|*.*";
-
 		public MainMenu()
 		{
 			InitializeComponent();
@@ -30,16 +27,9 @@ namespace SolsaVels.Profiler.Client.Views
 			get { return ServiceLocator.Current.GetInstance<ApplicationModel>(); }
 		}
 
-		private void OpenClick(object sender, RoutedEventArgs e)
-		{
-			var dialog = new OpenFileDialog { Filter = SavedFileFilter, Title = Profile.CurrentProfileDisplayName };
-			if (dialog.ShowDialog() == true)
-				ServiceLocator.Current.GetInstance<LoadFile>().Load(dialog.FileName);
-		}
-
 		private void SaveClick(object sender, RoutedEventArgs e)
 		{
-			var dialog = new SaveFileDialog { Filter = SavedFileFilter, Title = Profile.CurrentProfileDisplayName };
+			var dialog = new SaveFileDialog { Filter = "Profiler Output (.prof)|*.prof|All files (*.*)|*.*", Title = Profile.CurrentProfileDisplayName };
 			if (dialog.ShowDialog() == true)
 				Model.SaveModel(dialog.FileName);
 		}
