@@ -10,6 +10,7 @@ using System.Threading;
 using Google.ProtocolBuffers;
 using log4net;
 using SolsaVels.Profiler.Appender.Messages;
+using SolsaVels.Profiler.BackEnd.Filtering;
 using SolsaVels.Profiler.BackEnd.InformationRequests;
 using SolsaVels.Profiler.BackEnd.Infrastructure.Logging;
 using SolsaVels.Profiler.BackEnd.Messages;
@@ -325,7 +326,7 @@ namespace SolsaVels.Profiler.BackEnd.Bridge
 		public IEnumerable<IQueryAggregationSnapshot> GetQueryAggregations()
 		{
 			lock (sync)
-				return ReportCalculator.AggregateQueries(AllStatements());
+				return ReportCalculator.AggregateQueries(AllStatements()).OrderByDescending(x => x.AverageDuration).ToList();
 		}
 
 		public IEnumerable<IUrlQueriesSnapshot> GetUrlQueries()
@@ -357,9 +358,12 @@ namespace SolsaVels.Profiler.BackEnd.Bridge
 			return sessions.Values.OrderBy(x => x.Timestamp).SelectMany(x => x.Statements).ToList();
 		}
 
-		private static StatementSnapshot CreateSnapshot(Statement statement, Session session)
+		private StatementSnapshot CreateSnapshot(Statement statement, Session session)
 		{
-			return new StatementSnapshot(statement, session.StatementCount);
+			return new StatementSnapshot(statement, session.StatementCount)
+			{
+				Alerts = statement.Alerts.Where(x => AlertFilter.Allows(x, statement, Configuration)).ToArray()
+			};
 		}
 
 		/// <summary>Reads appender messages from a connection until it closes.</summary>

@@ -561,6 +561,7 @@ namespace SolsaVels.Profiler.Client.Model
         {
             TrackingService.Dispose();
             Backend.Dispose();
+            DeleteTempFile();
         }
 
         public void ClearAllButSelected()

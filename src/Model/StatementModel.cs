@@ -298,6 +298,7 @@ namespace SolsaVels.Profiler.Client.Model
 
             //Add the alert to the list of ignored
             UserSettings.Default.Configuration.IgnoredAlertsOnStatements.Add(ignoredAlertModel);
+            UserSettings.Default.Save();
         }
 
         protected string[] GetStackTraceFrames()

@@ -323,12 +323,18 @@ namespace SolsaVels.Profiler.Tests
 			appender.Start();
 			var port = ((IPEndPoint)appender.LocalEndpoint).Port.ToString();
 			var recordings = Path.Combine(Path.GetTempPath(), "QueryPlanTests-" + Guid.NewGuid());
-			UserSettings.Default.RemoteConnections.Add(new PersistentRemoteConnection { Host = "127.0.0.1", Port = port });
+			var previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", recordings);
 			try
 			{
 				using (var bridge = new BackendBridge())
 				{
 					bridge.Configuration.TempFolderPath = recordings;
+					new RemoteConnectionRepository(bridge, null).AddConnection("127.0.0.1", port);
+					// The next start reads the connection from the settings file.
+					var load = typeof(UserSettings).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static);
+					UserSettings.Default.RemoteConnections.Clear();
+					UserSettings.Default.RemoteConnections.AddRange(((UserSettings)load.Invoke(null, null)).RemoteConnections);
 					var repository = new RemoteConnectionRepository(bridge, null);
 					var remote = repository.Connections.Single(x => x.Details.Port == port);
 					Assert.Equal("127.0.0.1:" + port, remote.Name);
@@ -354,6 +360,7 @@ namespace SolsaVels.Profiler.Tests
 			finally
 			{
 				UserSettings.Default.RemoteConnections.RemoveAll(x => x.Port == port);
+				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
 				appender.Stop();
 				if (Directory.Exists(recordings))
 					Directory.Delete(recordings, true);

@@ -174,6 +174,9 @@ namespace SolsaVels.Profiler.Tests
 		[Fact]
 		public void Statement_filters_hide_and_show_the_right_rows_in_every_report()
 		{
+			// The method report's first row is one that it shows.
+			Filter(new FilterBySqlContains { Text = "Lines" });
+			Assert.Equal(Lines, model.QueriesByMethod.CurrentMethod.CurrentStatement.RawSql);
 			Filter(new FilterByNotCached());
 			Assert.DoesNotContain(Lines, Sql(model.UniqueQueries.FilteredQueries));
 			Assert.Equal(new[] { Orders }, Sql(model.QueriesByMethod.CurrentMethod.Statements));
@@ -224,6 +227,29 @@ namespace SolsaVels.Profiler.Tests
 			starred.Stars.Single(x => x.Brush.Color == Colors.Red).IsActive = false;
 			Filter(starred);
 			Assert.Empty(VisibleSessions());
+		}
+
+		[Fact]
+		public void A_filter_turned_off_on_or_changed_in_the_filter_bar_filters_again()
+		{
+			var url = new FilterBySessionUrl { Url = "orders" };
+			Filter(url);
+			var told = new List<string>();
+			model.ExpensiveQueries.PropertyChanged += (s, e) => told.Add(e.PropertyName);
+			url.IsActive = false;
+			Assert.Equal(new[] { "Empty", "Logo", "Orders" }, VisibleSessions());
+			Assert.Contains("FilteredQueries", told);
+			url.IsActive = true;
+			Assert.Equal(new[] { "Orders" }, VisibleSessions());
+			url.Contains = false;
+			Assert.Equal(new[] { "Empty", "Logo" }, VisibleSessions());
+			Assert.Equal("Sessions with url not contains: 'orders'.", url.ToolTip);
+
+			// A filter no longer listed filters nothing.
+			Filter();
+			url.IsActive = false;
+			url.IsActive = true;
+			Assert.Equal(new[] { "Empty", "Logo", "Orders" }, VisibleSessions());
 		}
 
 		private class FakeDialog : IDialogWindow
@@ -289,6 +315,7 @@ namespace SolsaVels.Profiler.Tests
 				xml.Elements().Skip(1).Select(x => x.Name.LocalName));
 			Assert.Equal("2", xml.Element(ns + "unique-queries").Elements().Single(x => x.Element(ns + "short-sql").Value.Contains("Orders")).Attribute("count").Value);
 			Assert.Equal("/logo.png", xml.Element(ns + "queries-by-url").Elements().Last().Attribute("url").Value);
+			Assert.Equal(new[] { Lines, Orders, Logo }, xml.Element(ns + "expensive-queries").Elements().Take(3).Select(x => x.Element(ns + "short-sql").Value));
 			Assert.Equal("3", xml.Element(ns + "overall-usage").Element(ns + "count-of-sessions").Value);
 
 			var html = File.ReadAllText(htmlFile);

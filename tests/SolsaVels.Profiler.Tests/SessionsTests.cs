@@ -98,6 +98,11 @@ namespace SolsaVels.Profiler.Tests
 			Assert.Equal("Orders", session.Name);
 			Assert.Equal(1, session.StatementCount);
 			Assert.Contains(session, model.SessionPresenter.Items);
+
+			// The recording goes when the profiler ends.
+			Assert.Single(Directory.GetFiles(recordings, "*.recording"));
+			model.Dispose();
+			Assert.Empty(Directory.GetFiles(recordings));
 		}
 
 		[Fact]
@@ -114,6 +119,39 @@ namespace SolsaVels.Profiler.Tests
 			Assert.Equal("Order", session.Views.OfType<SessionEntities>().Single().EntityModels.Single().Name);
 			Assert.Equal(1, session.Views.OfType<SessionUsage>().Single().EntitiesLoaded);
 			Assert.Equal(2, session.Statistics.NumberOfStatements);
+		}
+
+		[Fact]
+		public void An_ignored_alert_stays_away_as_statements_arrive_and_is_read_back_at_the_next_start()
+		{
+			var folder = Path.Combine(Path.GetTempPath(), "ignored-" + Guid.NewGuid());
+			var previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+			// As in the GUI, where the back end runs on the user's configuration, made valid by App.
+			UserSettings.Default.Configuration.EnsureIsValid();
+			var ignored = UserSettings.Default.Configuration.IgnoredAlertsOnStatements;
+			bridge.Configuration.IgnoredAlertsOnStatements = ignored;
+			try
+			{
+				var key = Key();
+				SendAndPoll(() => Session(key) != null && model.RecentStatements.Statements.Count == 1,
+				            Opened(key, "Rows"), Statement(key, "select * from A", 500));
+				var statement = (StatementModel)Session(key).SessionStatements.Statements.Single();
+				statement.IgnoreAlert(statement.Alerts.Single());
+
+				SendAndPoll(() => model.RecentStatements.Statements.Count == 2, Statement(key, "select * from B"));
+				Assert.Empty(Session(key).SessionStatements.Statements[0].Alerts);
+				Assert.Empty(model.RecentStatements.Statements[0].Alerts);
+				var readBack = (UserSettings)typeof(UserSettings).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+				Assert.Equal("select * from A", readBack.Configuration.IgnoredAlertsOnStatements.Single().RawSql);
+			}
+			finally
+			{
+				ignored.Clear();
+				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
+				if (Directory.Exists(folder))
+					Directory.Delete(folder, true);
+			}
 		}
 
 		[Fact]

@@ -29,6 +29,7 @@ namespace SolsaVels.Profiler.Client.Model.Filtering
 			{
 				contains = value;
 				NotifyOfPropertyChange("Contains");
+				NotifyOfPropertyChange("ToolTip");
 			}
 		}
 
@@ -45,7 +46,7 @@ namespace SolsaVels.Profiler.Client.Model.Filtering
 
 		public override string ToolTip
 		{
-			get { return Profile.Current.Translate("[[sessions]] with url contains: '") + Url + "'."; }
+			get { return Profile.Current.Translate("[[sessions]] with url " + (Contains ? null : "not ") + "contains: '") + Url + "'."; }
 		}
 
 		public override bool IsValidOpenSession(IFilterableSessionSnapshot snapshot)

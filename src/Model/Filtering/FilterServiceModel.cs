@@ -1,7 +1,9 @@
 namespace SolsaVels.Profiler.Client.Model.Filtering
 {
     using System;
+    using System.Collections;
     using System.Collections.ObjectModel;
+    using System.ComponentModel;
     using System.Linq;
     using Caliburn.Core;
     using SolsaVels.Profiler.BackEnd.Bridge;
@@ -36,8 +38,31 @@ namespace SolsaVels.Profiler.Client.Model.Filtering
                 filters = value;
                 NotifyOfPropertyChange("Filters");
                 FiltersChanged(this, EventArgs.Empty);
-                filters.CollectionChanged += (sender, args) => FiltersChanged(this, args);
+                filters.CollectionChanged += (sender, args) =>
+                {
+                    ListenTo(args.NewItems);
+                    FiltersChanged(this, args);
+                };
+                ListenTo(filters);
             }
+        }
+
+        private void ListenTo(IEnumerable added)
+        {
+            if (added == null)
+                return;
+            foreach (var filter in added.OfType<INotifyPropertyChanged>())
+            {
+                filter.PropertyChanged -= FilterOnPropertyChanged;
+                filter.PropertyChanged += FilterOnPropertyChanged;
+            }
+        }
+
+        private void FilterOnPropertyChanged(object sender, PropertyChangedEventArgs args)
+        {
+            // A filter that was turned on or off, or given another value, filters again.
+            if (filters.Contains((IFilter)sender))
+                FiltersChanged(this, args);
         }
 
         public void PersistFilters()

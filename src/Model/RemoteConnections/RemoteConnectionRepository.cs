@@ -51,6 +51,7 @@ namespace SolsaVels.Profiler.Client.Model.RemoteConnections
         {
             UserSettings.Default.RemoteConnections.Clear();
             connections.Apply(x=>UserSettings.Default.RemoteConnections.Add(x.Details));
+            UserSettings.Default.Save();
         }
 
         private void LoadConnections()

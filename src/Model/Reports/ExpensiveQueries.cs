@@ -128,6 +128,12 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 				}
 
 			}
+			if (CurrentSort.IsUndefined && unfilteredQueries.Select(x => x.RawSql).SequenceEqual(snapshots.Select(x => x.RawSql)) == false)
+			{
+				// Unsorted, the queries keep the back end's order: highest average duration first.
+				unfilteredQueries = new ObservableCollection<QueryAggregation>(snapshots.Select(x => unfilteredQueries.First(q => q.RawSql == x.RawSql)));
+				unfilteredQueries.CollectionChanged += UnfilteredQueriesOnCollectionChanged;
+			}
 		}
 
 		private void RemoveNoLongerPresent(IEnumerable<IQueryAggregationSnapshot> snapshots)

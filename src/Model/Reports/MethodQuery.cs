@@ -109,7 +109,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
                 }
                 if (currentStatement == null)
                 {
-                    currentStatement = unfilteredStatements.FirstOrDefault();
+                    currentStatement = Statements.FirstOrDefault();
                     if (currentStatement != null)
                         currentStatement.IsSelected = true;
                 }
