@@ -1,8 +1,9 @@
 /*
  * The main window. It builds the application model as it is created, before the model's polling
- * can tick. Once loaded it checks the licence (closing when there is none), creates the sessions
- * and reports views, binds to the model, starts listening for profiled applications and checks for
- * updates. Closing it disposes the model.
+ * can tick. Once loaded it shows the licence agreement until it is accepted, checks the licence
+ * (closing when either fails), creates the sessions and reports views, binds to the model, starts
+ * listening for profiled applications (closing when another instance listens there and took its
+ * context file) and checks for updates. Closing it disposes the model.
  */
 using System;
 using System.Diagnostics;
@@ -50,6 +51,14 @@ namespace SolsaVels.Profiler.Client.Views
 
 		private void MainWindowLoaded(object sender, RoutedEventArgs e)
 		{
+			using (var agreement = new LicenseAgreementPresenter())
+			{
+				if (agreement.HasAgreementBeenAccepted() == false && agreement.ShowDialog() != true)
+				{
+					Close();
+					return;
+				}
+			}
 			if (model.Licensing.ConfirmLicense(true) == false)
 			{
 				Close();
@@ -58,8 +67,12 @@ namespace SolsaVels.Profiler.Client.Views
 			model.Start(BringToFront);
 			model.CurrentPresenter = model.SessionPresenter;
 			DataContext = model;
-			ServiceLocator.Current.GetInstance<IBackendBridge>()
-				.Start(StartupParser.CurrentArguments.SpecifiedPortOrDefaultPort, StartupParser.CurrentArguments.ContextFile);
+			if (ServiceLocator.Current.GetInstance<IBackendBridge>()
+				.Start(StartupParser.CurrentArguments.SpecifiedPortOrDefaultPort, StartupParser.CurrentArguments.ContextFile) == Guid.Empty)
+			{
+				Close();
+				return;
+			}
 			new ProfilerAutoUpdate(model).Configure().CheckForUpdates(false);
 		}
 

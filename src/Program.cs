@@ -60,6 +60,8 @@ namespace SolsaVels.Profiler.Client
 
         private static void WarmUpSqlParserOnBackgroundThread()
         {
+            // Trace reads its configuration here, on this thread: Mono aborts a pool thread that is still reading it at exit.
+            var listeners = Trace.Listeners;
             ThreadPool.QueueUserWorkItem(state =>
             {
 				var sp = Stopwatch.StartNew();

@@ -56,6 +56,7 @@ namespace SolsaVels.Profiler.Client.Services
 			
 			Array.Copy(BitConverter.GetBytes(ticks), 0, signatureBytes, 8, 8);
 			var ticketFile = GetTrialTicketFilePath();
+			Directory.CreateDirectory(Path.GetDirectoryName(ticketFile));
             File.WriteAllText(ticketFile, string.Format("FullName={0}; Email={1}; Company={2};", fullNmae, email, company));
 			AlternativeDataStreamFileUtil.Write(signatureBytes, ticketFile, "md5-signature");
 		    return true;

@@ -68,6 +68,11 @@ namespace SolsaVels.Profiler.Tests
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
 			try
 			{
+				// The agreement is shown at the start until it is accepted once.
+				Assert.False(new LicenseAgreementPresenter(new FakeDialog()).HasAgreementBeenAccepted());
+				new LicenseAgreementPresenter(new FakeDialog()).AcceptAgreement();
+				Assert.True(new LicenseAgreementPresenter(new FakeDialog()).HasAgreementBeenAccepted());
+
 				Assert.False(new LicensingModel().ConfirmLicense(false));
 
 				File.WriteAllText(LicensingDescription.LocalLicenseFile, "<license id='" + Guid.NewGuid() +
@@ -81,6 +86,27 @@ namespace SolsaVels.Profiler.Tests
 			finally
 			{
 				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
+				Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
+		public void Trial_registration_on_a_new_machine_writes_its_ticket_and_starts_no_trial_without_its_signature()
+		{
+			// Under Mono the local application data folder follows XDG_DATA_HOME.
+			var folder = Path.Combine(Path.GetTempPath(), "trial-" + Guid.NewGuid());
+			var previous = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+			try
+			{
+				// The signature goes to a Windows alternate data stream, which Mono cannot open.
+				Assert.IsNotType<DirectoryNotFoundException>(Record.Exception(() => InitialTrialService.StartTrial("Anyone", "anyone@example.com", "None")));
+				Assert.True(File.Exists(Path.Combine(folder, Profile.CurrentProfileDisplayName, "TrialTicket")));
+				Assert.False(InitialTrialService.IsInInitialTrialMode());
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("XDG_DATA_HOME", previous);
 				Directory.Delete(folder, true);
 			}
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -43,6 +44,28 @@ namespace SolsaVels.Profiler.Tests
 			Assert.Contains("/CmdLineMode", output);
 			Assert.Contains("/ReportFormat:<Xml|Html>", output);
 			Assert.Equal(0, command.Execute());
+		}
+
+		[Fact]
+		public void A_bad_start_of_the_program_prints_the_usage_and_exits_with_0_and_nothing_on_stderr()
+		{
+			var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SolsaVels.Profiler.Client.exe");
+			var mono = Type.GetType("Mono.Runtime") != null;
+			foreach (var arguments in new[] { "/NoSuchFlag", "/Port:abc", "/Port:1 /Port:2" })
+			{
+				var start = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + arguments)
+				{
+					UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+				};
+				using (var process = Process.Start(start))
+				{
+					var error = process.StandardError.ReadToEndAsync();
+					Assert.Contains("Usage:", process.StandardOutput.ReadToEnd());
+					process.WaitForExit();
+					Assert.Equal("", error.Result);
+					Assert.Equal(0, process.ExitCode);
+				}
+			}
 		}
 
 		[Fact]
