@@ -63,10 +63,7 @@ namespace SolsaVels.Profiler.Tests
 		public void A_licence_file_of_any_content_is_refused()
 		{
 			// Under Mono the user's settings folder, where license.xml is looked for, follows XDG_CONFIG_HOME.
-			var folder = Path.Combine(Path.GetTempPath(), "licence-" + Guid.NewGuid());
-			var previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
-			try
+			SettingsFolder.Use("XDG_CONFIG_HOME", folder =>
 			{
 				// The agreement is shown at the start until it is accepted once.
 				Assert.False(new LicenseAgreementPresenter(new FakeDialog()).HasAgreementBeenAccepted());
@@ -82,33 +79,20 @@ namespace SolsaVels.Profiler.Tests
 				licensing.UpdateLicenseInfo();
 				Assert.True(licensing.IsTrial);
 				Assert.Null(licensing.LicensedTo);
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
-				Directory.Delete(folder, true);
-			}
+			});
 		}
 
 		[Fact]
 		public void Trial_registration_on_a_new_machine_writes_its_ticket_and_starts_no_trial_without_its_signature()
 		{
 			// Under Mono the local application data folder follows XDG_DATA_HOME.
-			var folder = Path.Combine(Path.GetTempPath(), "trial-" + Guid.NewGuid());
-			var previous = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-			Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
-			try
+			SettingsFolder.Use("XDG_DATA_HOME", folder =>
 			{
 				// The signature goes to a Windows alternate data stream, which Mono cannot open.
 				Assert.IsNotType<DirectoryNotFoundException>(Record.Exception(() => InitialTrialService.StartTrial("Anyone", "anyone@example.com", "None")));
 				Assert.True(File.Exists(Path.Combine(folder, Profile.CurrentProfileDisplayName, "TrialTicket")));
 				Assert.False(InitialTrialService.IsInInitialTrialMode());
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("XDG_DATA_HOME", previous);
-				Directory.Delete(folder, true);
-			}
+			});
 		}
 
 		[Fact]
@@ -227,10 +211,7 @@ namespace SolsaVels.Profiler.Tests
 		public void Settings_dialog_saves_only_a_confirmed_edit_and_the_next_start_reads_it()
 		{
 			// Under Mono the user's settings folder follows XDG_CONFIG_HOME, so the test keeps its file apart.
-			var folder = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid());
-			var previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
-			try
+			SettingsFolder.Use("XDG_CONFIG_HOME", folder =>
 			{
 				var settings = new UserSettings();
 				settings.Configuration.EnsureIsValid();
@@ -250,17 +231,11 @@ namespace SolsaVels.Profiler.Tests
 				confirmed.MaxNumberOfJoinsPerStatement = 99;
 				confirmed.ShowDialog();
 
-				var nextStart = (UserSettings)typeof(UserSettings).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+				var nextStart = SettingsFolder.ReadBack();
 				Assert.True(nextStart.AutoUpdate);
 				Assert.Contains("Confirmed.Namespace", nextStart.Configuration.InfrastructureNamespaces);
 				Assert.Equal(99, nextStart.Configuration.MaxNumberOfJoinsPerStatement);
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
-				if (Directory.Exists(folder))
-					Directory.Delete(folder, true);
-			}
+			});
 		}
 
 		[Fact]

@@ -296,7 +296,7 @@ namespace SolsaVels.Profiler.Tests
 				}), new NullTrackingService());
 				Assert.True(edit.ShowDialog());
 
-				var nextStart = (UserSettings)typeof(UserSettings).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+				var nextStart = SettingsFolder.ReadBack();
 				Assert.Equal(definition.ClassName, nextStart.CurrentConnection.ConnectionTypeName);
 				using (var connection = ConnectionBuilder.BuildConnectionFromInfo(nextStart.CurrentConnection).Connection)
 					Assert.Equal("Npgsql.NpgsqlConnection", connection.GetType().FullName);
@@ -332,9 +332,8 @@ namespace SolsaVels.Profiler.Tests
 					bridge.Configuration.TempFolderPath = recordings;
 					new RemoteConnectionRepository(bridge, null).AddConnection("127.0.0.1", port);
 					// The next start reads the connection from the settings file.
-					var load = typeof(UserSettings).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static);
 					UserSettings.Default.RemoteConnections.Clear();
-					UserSettings.Default.RemoteConnections.AddRange(((UserSettings)load.Invoke(null, null)).RemoteConnections);
+					UserSettings.Default.RemoteConnections.AddRange(SettingsFolder.ReadBack().RemoteConnections);
 					var repository = new RemoteConnectionRepository(bridge, null);
 					var remote = repository.Connections.Single(x => x.Details.Port == port);
 					Assert.Equal("127.0.0.1:" + port, remote.Name);

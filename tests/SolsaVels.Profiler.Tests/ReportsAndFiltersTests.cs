@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Media;
 using System.Xml.Linq;
 using Caliburn.Core;
@@ -286,8 +285,7 @@ namespace SolsaVels.Profiler.Tests
 				Assert.Same(editor.Filters, model.FilterService.Filters);
 
 				// The starred-sessions filter belongs to this run's sessions and is not saved.
-				var load = typeof(UserSettings).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static);
-				var saved = ((UserSettings)load.Invoke(null, null)).Filters.Cast<FilterByDuration>().Single();
+				var saved = SettingsFolder.ReadBack().Filters.Cast<FilterByDuration>().Single();
 				Assert.Equal("1000", saved.Value);
 				Assert.False(saved.IsActive);
 				Assert.IsType<FilterByDuration>(new FilterServiceModel().Filters.Single());

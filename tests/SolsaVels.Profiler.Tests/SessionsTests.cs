@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using SolsaVels.Profiler.Appender.Messages;
 using SolsaVels.Profiler.BackEnd;
 using SolsaVels.Profiler.BackEnd.Bridge;
@@ -142,7 +141,7 @@ namespace SolsaVels.Profiler.Tests
 				SendAndPoll(() => model.RecentStatements.Statements.Count == 2, Statement(key, "select * from B"));
 				Assert.Empty(Session(key).SessionStatements.Statements[0].Alerts);
 				Assert.Empty(model.RecentStatements.Statements[0].Alerts);
-				var readBack = (UserSettings)typeof(UserSettings).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+				var readBack = SettingsFolder.ReadBack();
 				Assert.Equal("select * from A", readBack.Configuration.IgnoredAlertsOnStatements.Single().RawSql);
 			}
 			finally
@@ -305,7 +304,7 @@ namespace SolsaVels.Profiler.Tests
 			Assert.NotEqual(0, settings.ListenPort);
 			settings.Save();
 
-			var readBack = (UserSettings)typeof(UserSettings).GetMethod("Load", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+			var readBack = SettingsFolder.ReadBack();
 			Assert.Equal(settings.UserId, readBack.UserId);
 			Assert.Equal(settings.ListenPort, readBack.ListenPort);
 			Assert.NotNull(readBack.RemoteConnections);
