@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -52,9 +53,16 @@ namespace SolsaVels.Profiler.Tests
 				SendSession(port, "Orders", "select * from Orders where Id = @p0", "select * from Orders where Id = @p0",
 				            "select * from Orders where Id = @p0", "begin transaction");
 
+				// The opening and the closing may come in separate notifications.
 				BackendNotifications notifications = null;
-				WaitUntil(() => (notifications = bridge.GetBackendNotificationsSinceLastRequest()).ClosedSessions.Any());
-				var session = notifications.OpenedSessions.Single();
+				var opened = new List<ISessionIdentity>();
+				WaitUntil(() =>
+				{
+					notifications = bridge.GetBackendNotificationsSinceLastRequest();
+					opened.AddRange(notifications.OpenedSessions);
+					return notifications.ClosedSessions.Any();
+				});
+				var session = opened.Single();
 				Assert.Equal("Orders", session.Name);
 				var summary = notifications.ClosedSessions.Single();
 				Assert.Equal(3, summary.StatementCount);

@@ -42,7 +42,7 @@ namespace SolsaVels.Profiler.Tests
 			model = new ApplicationModel(bridge);
 			model.Initialize(new NullTrackingService());
 			bridge.Start(port, null);
-			SendAndPoll(() => model.OverallUsage.CountOfSessions == 3 && model.Sessions.All(x => x.WasClosed),
+			SendAndPoll(() => model.OverallUsage.CountOfSessions == 3 && model.Sessions.Count == 3 && model.Sessions.All(x => x.WasClosed),
 				Opened(orders, "Orders", "/orders"), Select(orders, Orders, 10), Select(orders, Orders, 30),
 				With(Select(orders, Lines, 100), x => x.IsCached = true), With(Statement(orders, Create), x => x.IsDDL = true), Statement(orders, Begin), Closed(orders),
 				Opened(logo, "Logo", "/logo.png"), Statement(logo, Logo, duration: 1), Closed(logo),

@@ -195,7 +195,7 @@ namespace SolsaVels.Profiler.Tests
 		public void Clearing_keeps_the_selected_and_starred_sessions_unless_told_otherwise()
 		{
 			string a = Key(), b = Key(), c = Key();
-			SendAndPoll(() => model.RecentStatements.Statements.Count == 3,
+			SendAndPoll(() => model.RecentStatements.Statements.Count == 3 && model.Sessions.Count == 3,
 			            Opened(a, "A"), Statement(a, "select 1"), Opened(b, "B"), Statement(b, "select 2"),
 			            Opened(c, "C"), Statement(c, "select 3"));
 			SessionModel sessionA = Session(a), sessionB = Session(b);
