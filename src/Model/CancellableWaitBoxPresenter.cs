@@ -15,6 +15,7 @@ namespace SolsaVels.Profiler.Client.Model
 		private string message;
 		private int loadedMessages;
 		private int waitingMessages;
+		private bool exceptionShown;
 
 		public CancellableWaitBoxPresenter(Func<TaskStatus> onUpdateMessage, Action cancel) : base(new CancellableWaitBoxView())
 		{
@@ -31,8 +32,9 @@ namespace SolsaVels.Profiler.Client.Model
 		private void RefreshStatus()
 		{
 			var status = onUpdateMessage();
-			if(status.ExceptionMessage != null)
+			if(status.ExceptionMessage != null && !exceptionShown)
 			{
+				exceptionShown = true;
 				MessageBox.Show("Failed to read file: " + status.ExceptionMessage, Profile.CurrentProfileDisplayName + " - Read File Error", MessageBoxButton.OK, MessageBoxImage.Hand);
 			}
 			if(status.Complete)

@@ -73,7 +73,10 @@ namespace SolsaVels.Profiler.Client.Model
             foreach (SessionModel session in Items)
             {
                 if (!session.WasClosed) // inverse so we won't need to bother with unsubscribing from event
+                {
+                    session.Closed -= SessionClosed; // a rebuild must not subscribe an open session twice
                     session.Closed += SessionClosed;
+                }
             }
 
             Items.Insert(0, recentStatements);

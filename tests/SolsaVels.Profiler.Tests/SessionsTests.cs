@@ -7,6 +7,7 @@ using SolsaVels.Profiler.BackEnd;
 using SolsaVels.Profiler.BackEnd.Bridge;
 using SolsaVels.Profiler.Client.Commands;
 using SolsaVels.Profiler.Client.Model;
+using SolsaVels.Profiler.Client.Model.Filtering;
 using SolsaVels.Profiler.Client.Model.Sessions;
 using SolsaVels.Profiler.Client.Model.Sorting;
 using SolsaVels.Profiler.Client.Model.Visitors;
@@ -228,8 +229,14 @@ namespace SolsaVels.Profiler.Tests
 			var selection = (MultiSessionSelection)model.SessionPresenter.SelectedSession;
 			Assert.True(new DiffSessions(model).CanExecute());
 
-			((AggregateStatements)selection.StatementsModel).TimerTicked(this, EventArgs.Empty);
-			Assert.Equal(4, selection.StatementsModel.Statements.Count);
+			// A statement hidden by a filter stays single however often the selection polls.
+			var statements = (AggregateStatements)selection.StatementsModel;
+			model.FilterService.Filters = new ObservableCollection<IFilter> { new FilterBySqlContains { Text = "select 2", Contains = false } };
+			statements.TimerTicked(this, EventArgs.Empty);
+			statements.ForceUpdate();
+			Assert.Equal(3, statements.Statements.Count);
+			model.FilterService.Filters = new ObservableCollection<IFilter>();
+			Assert.Equal(4, statements.Statements.Count);
 
 			var diff = new SessionDiffGenerator(selection.First, selection.Second).Generate();
 			Assert.Equal(new[] { DiffStatus.Matched, DiffStatus.Removed, DiffStatus.Added },

@@ -65,7 +65,7 @@ namespace SolsaVels.Profiler.Client.Model.Filtering
 
 		public override string ToolTip
 		{
-			get { return string.Format("Total duration is {0} {1}ms.", LabelFor(Operator), Value); }
+			get { return string.Format("Total duration {0} {1}ms.", LabelFor(Operator), Value); }
 		}
 
 		protected static string LabelFor(ExpressionType type)

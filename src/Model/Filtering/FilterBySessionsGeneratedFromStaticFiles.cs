@@ -39,9 +39,9 @@ namespace SolsaVels.Profiler.Client.Model.Filtering
 			if (snapshot.Url == null)
 				return true;
 
-			// Path.GetExtension keeps the dot, so "/img/logo.PNG" yields ".PNG", which matches
-			// ".png" because the comparison ignores case.
-			string extension = Path.GetExtension(snapshot.Url);
+			// Path.GetExtension keeps the dot, so "/img/logo.PNG?v=2" yields ".PNG" once the query is
+			// cut off, which matches ".png" because the comparison ignores case.
+			string extension = Path.GetExtension(snapshot.Url.Split('?')[0]);
 
 			return false == StaticFileExtensions.Contains(extension, StringComparer.InvariantCultureIgnoreCase);
 		}

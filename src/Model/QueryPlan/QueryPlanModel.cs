@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -179,14 +180,14 @@ namespace SolsaVels.Profiler.Client.Model.QueryPlan
         private static int QueryStepsComparer(QueryPlanStepModel x, QueryPlanStepModel y)
         {
             double costX;
-            var parsedX = double.TryParse(x.Cost, out costX);
+            var parsedX = double.TryParse(x.Cost, NumberStyles.Float, CultureInfo.InvariantCulture, out costX);
             if(!parsedX)
             {
                 costX = 0;
             }
 
             double costY;
-            var parsedY = double.TryParse(y.Cost, out costY);
+            var parsedY = double.TryParse(y.Cost, NumberStyles.Float, CultureInfo.InvariantCulture, out costY);
             if(!parsedY)
             {
                 costY = 0;

@@ -210,6 +210,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
         {
             unfilteredStatements.Clear();
             unsortedStatements.Clear();
+            currentStatement = null;
             NotifyOfPropertyChange("Statements");
         }
     }

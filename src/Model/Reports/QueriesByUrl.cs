@@ -433,6 +433,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 		{
 			unfilteredStatements.Clear();
 			unsortedStatements.Clear();
+			currentStatement = null;
 			NotifyOfPropertyChange(() => Statements);
 		}
 	}

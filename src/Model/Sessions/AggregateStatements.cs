@@ -28,7 +28,7 @@ namespace SolsaVels.Profiler.Client.Model.Sessions
 			unfilteredStatements = new BindableCollection<IStatementModel>();
 			DisplayName = "Statements";
 			this.applicationModel = applicationModel;
-			unfilteredStatements.CollectionChanged += (sender, args) => statementsChanged(unfilteredStatements);
+			unfilteredStatements.CollectionChanged += (sender, args) => statementsChanged(Statements);
 
 			sorter = new Sorter<IStatementModel>();
 

@@ -10,7 +10,7 @@ namespace SolsaVels.Profiler.Client.Model.Sorting
 		{
 			var alertsX = x as ObservableCollection<StatementAlert>;
 			var alertsY = y as ObservableCollection<StatementAlert>;
-			if (alertsX == null && alertsY == null)
+			if (alertsX == null || alertsY == null)
 			{
 				throw new InvalidOperationException("Object type must by ObservableCollection<StatementAlert>");
 			}
