@@ -100,10 +100,12 @@ namespace SolsaVels.Profiler.Client.Startup
 						default:
 							throw new ArgumentOutOfRangeException(format.ToString());
 					}
+					// With more than one format, each report keeps its own file, named with its format's extension.
+					var reportFile = formats.Count() == 1 ? this.file : Path.ChangeExtension(this.file, format.ToString().ToLowerInvariant());
+					File.Delete(reportFile);
+					File.Move(temporaryFile, reportFile);
 				}
 				model.Dispose();
-				File.Delete(this.file);
-				File.Move(temporaryFile, this.file);
 			}
 			return 0;
 		}
