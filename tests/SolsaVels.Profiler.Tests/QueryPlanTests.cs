@@ -211,6 +211,57 @@ namespace SolsaVels.Profiler.Tests
 			Assert.Empty(select.Children.Single().Children);
 		}
 
+		/// <summary>A SQL Server connection that records the commands run on it and answers every reader with one plan.</summary>
+		private sealed class RecordingConnection : IDbConnection, IDbCommand, IDbTransaction
+		{
+			public readonly List<string> Sent = new List<string>();
+			public string CommandText { get { return Sent.Last(); } set { Sent.Add(value); } }
+			public IDataReader ExecuteReader()
+			{
+				var table = new DataTable();
+				table.Columns.Add();
+				table.Rows.Add("<ShowPlanXML xmlns='http://schemas.microsoft.com/sqlserver/2004/07/showplan'><BatchSequence><Batch><Statements>"
+					+ "<StmtSimple StatementText='SELECT 1' StatementType='SELECT' /></Statements></Batch></BatchSequence></ShowPlanXML>");
+				return table.CreateDataReader();
+			}
+			public IDataReader ExecuteReader(CommandBehavior behavior) { return ExecuteReader(); }
+			public int ExecuteNonQuery() { return 0; }
+			public object ExecuteScalar() { return null; }
+			public IDbCommand CreateCommand() { return this; }
+			public IDbTransaction BeginTransaction() { return this; }
+			public IDbTransaction BeginTransaction(IsolationLevel il) { return this; }
+			public IDbTransaction Transaction { get; set; }
+			public IDbConnection Connection { get; set; }
+			IDbConnection IDbTransaction.Connection { get { return this; } }
+			public IsolationLevel IsolationLevel { get { return IsolationLevel.Unspecified; } }
+			public string ConnectionString { get; set; }
+			public int ConnectionTimeout { get { return 0; } }
+			public string Database { get { return null; } }
+			public ConnectionState State { get { return ConnectionState.Open; } }
+			public int CommandTimeout { get; set; }
+			public CommandType CommandType { get; set; }
+			public IDataParameterCollection Parameters { get { return null; } }
+			public UpdateRowSource UpdatedRowSource { get; set; }
+			public IDbDataParameter CreateParameter() { return null; }
+			public void Commit() { }
+			public void Rollback() { }
+			public void ChangeDatabase(string databaseName) { }
+			public void Open() { }
+			public void Close() { }
+			public void Cancel() { }
+			public void Prepare() { }
+			public void Dispose() { }
+		}
+
+		[Fact]
+		public void SqlServer_plan_turns_showplan_off_again_for_the_connections_next_queries()
+		{
+			var connection = new RecordingConnection();
+			Assert.Equal("SELECT", new SqlServerShowPlanService("SELECT 1", connection).GetPlan().Children.Single().Name);
+
+			Assert.Equal(new[] { "SET SHOWPLAN_XML ON", "SELECT 1", "SET SHOWPLAN_XML OFF" }, connection.Sent);
+		}
+
 		/// <summary>Hears the presenter's changes from the moment it becomes the DataContext, as a bound view does.</summary>
 		private sealed class FakeDialog : IDialogWindow
 		{

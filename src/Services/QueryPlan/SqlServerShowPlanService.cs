@@ -56,6 +56,9 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan
 							sb.Append(xmlReader.GetString(0));
 						}
 					}
+					// Rollback does not undo a SET option: showplan is turned off for later queries.
+					command.CommandText = "SET SHOWPLAN_XML OFF";
+					command.ExecuteNonQuery();
 					transaction.Rollback();
 					return XDocument.Parse(sb.ToString());
 				}
