@@ -128,7 +128,7 @@ namespace SolsaVels.Profiler.Tests
 		}
 
 		[Fact]
-		public void MySql_plans_for_a_select_a_join_and_a_subquery()
+		public void MySql_plans_for_a_select_a_subquery_and_a_union()
 		{
 			var info = Connection<MySqlConnectionDefinition>(MySql);
 			var select = Plan(info, MySqlTables, "SELECT * FROM a WHERE name = 'n3'");
@@ -138,6 +138,9 @@ namespace SolsaVels.Profiler.Tests
 			var subquery = Plan(info, MySqlTables, "SELECT * FROM a WHERE id = (SELECT max(a_id) FROM b WHERE b.qty > a.id)");
 			Assert.Equal("ROOT JOIN", subquery.Name);
 			Assert.Equal(new[] { "PRIMARY a", "DEPENDENT SUBQUERY b" }, subquery.Children.Select(x => x.Name));
+
+			var union = Plan(info, MySqlTables, "SELECT id FROM a UNION SELECT a_id FROM b");
+			Assert.Equal(new[] { "PRIMARY a", "UNION b", "UNION RESULT <union1,2>" }, union.Children.Select(x => x.Name));
 		}
 
 		[Fact]

@@ -2,7 +2,7 @@
  * Runs MySQL EXPLAIN on the statement inside a rolled-back transaction and turns its rows into a
  * plan tree. Rows sharing an id are folded into nested JOIN steps through a dictionary keyed by
  * id, while a roots list tracks the current top step for each id. At the end a single root is
- * returned under a blank step and two roots are put under a ROOT JOIN step. Any other count leaves
+ * returned under a blank step and two or more roots are put under a ROOT JOIN step. No roots leave
  * the returned root empty after a debug assertion.
  */
 using System;
@@ -100,11 +100,11 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan
             }
 			if (roots.Count==1)
 				returnValue.Add(roots[0]);
-			else if(roots.Count==2)
+			else if(roots.Count>=2)
 			{
 				var step = new QueryPlanStep {Name = "ROOT JOIN"};
-				step.Add(roots[0]);
-				step.Add(roots[1]);
+				foreach (var root in roots)
+					step.Add(root);
 				returnValue.Add(step);
 			}
 			else
