@@ -224,13 +224,11 @@ namespace SolsaVels.Profiler.Client.Views.QueryPlan
 
             // From the actual position to the root container;
             // VerticalOffset and HorizontalOffset properties demand less CPU.
-            double halfViewPortWidth = VisibleArea.ActualWidth / 2;
-            double halfViewPortHeight = VisibleArea.ActualHeight / 2;
-
-            // Same conversion as a minimap click, using the dragged indicator position instead of
-            // the click point.
-            double ratioX = (actualPosition.X - halfViewPortWidth) / MiniMap.ActualWidth;
-            double ratioY = (actualPosition.Y - halfViewPortHeight) / MiniMap.ActualHeight;
+            // The indicator's left and top, unlike a click point, are its corner, so they map to
+            // the offsets as UpdateMiniMap places it: a left of 60 on a 200-wide minimap gives
+            // 0.3 of ExtentWidth.
+            double ratioX = actualPosition.X / MiniMap.ActualWidth;
+            double ratioY = actualPosition.Y / MiniMap.ActualHeight;
 
             double goToX = rootContainer.ExtentWidth * ratioX;
             double goToY = rootContainer.ExtentHeight * ratioY;
