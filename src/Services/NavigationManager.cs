@@ -81,11 +81,17 @@ namespace SolsaVels.Profiler.Client.Services
 
 		public static void NextTab()
 		{
+			if (_currentPane == null)
+				return;
+			_currentPane.SelectedIndex = Math.Min(_currentPane.SelectedIndex + 1, _currentPane.Items.Count - 1);
 			FocusTab(_currentPane);
 		}
 
 		public static void PreviousTab()
 		{
+			if (_currentPane == null)
+				return;
+			_currentPane.SelectedIndex = Math.Max(_currentPane.SelectedIndex - 1, _currentPane.Items.Count > 0 ? 0 : -1);
 			FocusTab(_currentPane);
 		}
 
