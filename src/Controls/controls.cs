@@ -60,6 +60,10 @@ namespace SolsaVels.Profiler.Client.Controls
 			{
 				cb.SetValue(HasTextPropertyKey, true);
 			}
+			else
+			{
+				cb.SetValue(HasTextPropertyKey, cb.Text.Length > 0);
+			}
 		}
 
 		private static void TextPropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
@@ -115,6 +119,10 @@ namespace SolsaVels.Profiler.Client.Controls
 			if (!textBox.IsEnabled)
 			{
 				textBox.SetValue(HasTextPropertyKey, true);
+			}
+			else
+			{
+				textBox.SetValue(HasTextPropertyKey, textBox.Text.Length > 0);
 			}
 		}
 
