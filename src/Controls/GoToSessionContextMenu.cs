@@ -1,6 +1,5 @@
 using SolsaVels.Profiler.Client.Model;
 using SolsaVels.Profiler.Client.Model.Sessions;
-using SolsaVels.Profiler.Client.Presenters;
 using SolsaVels.Profiler.Client.Views;
 using Microsoft.Practices.ServiceLocation;
 

@@ -7,10 +7,7 @@ using SolsaVels.Profiler.BackEnd.Bridge;
 using SolsaVels.Profiler.BackEnd.Extensions;
 using SolsaVels.Profiler.BackEnd.Messages;
 using SolsaVels.Profiler.Client.Converters;
-using SolsaVels.Profiler.Client.Features.SettingsWindowFeatures;
 using SolsaVels.Profiler.Client.Infrastructure;
-using SolsaVels.Profiler.Client.Infrastructure.SettingsModels;
-using SolsaVels.Profiler.Client.Services.Communications;
 
 
 #endregion

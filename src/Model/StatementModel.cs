@@ -13,7 +13,6 @@ using SolsaVels.Profiler.BackEnd.Extensions;
 using SolsaVels.Profiler.BackEnd.Profiles;
 using SolsaVels.Profiler.Client.Converters;
 using SolsaVels.Profiler.Client.Infrastructure;
-using SolsaVels.Profiler.Client.TextEditor;
 using System.Collections.ObjectModel;
 
 #endregion

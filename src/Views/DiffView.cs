@@ -4,7 +4,6 @@
  */
 using System.Windows.Controls;
 using SolsaVels.Profiler.Client.Controls;
-using SolsaVels.Profiler.Client.Messages;
 using SolsaVels.Profiler.Client.Model;
 using Caliburn.Core;
 

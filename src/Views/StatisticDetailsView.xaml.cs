@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using SolsaVels.Profiler.Client.Model.Statistics;
 
 namespace SolsaVels.Profiler.Client.Views
 {

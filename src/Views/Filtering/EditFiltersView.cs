@@ -9,8 +9,6 @@ using SolsaVels.Profiler.BackEnd.Filtering;
 using SolsaVels.Profiler.BackEnd.Model;
 using SolsaVels.Profiler.BackEnd.ProfilingInformation;
 using SolsaVels.Profiler.Client.Controls;
-using SolsaVels.Profiler.Client.Filtering;
-using SolsaVels.Profiler.Client.Filtering.FilterRenderer;
 
 namespace SolsaVels.Profiler.Client.Views.Filtering
 {

@@ -3,7 +3,6 @@
  * panel's markup through InitializeComponent.
  */
 using System.Windows.Controls;
-using SolsaVels.Profiler.Client.Model.Filtering.Capabilities;
 
 namespace SolsaVels.Profiler.Client.Views.Filtering
 {
