@@ -309,7 +309,7 @@ namespace SolsaVels.Profiler.Client.Model
         private void OnSessionClosed(ISessionSummary summary)
         {
             var sessionModel = Sessions.Where(
-                sessionModel1 => sessionModel1.Id == summary.SessionId).FirstOrDefault();
+                session => session.Id == summary.SessionId).FirstOrDefault();
             if (sessionModel != null)
                 sessionModel.Freeze(summary);
         }
