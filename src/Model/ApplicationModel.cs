@@ -224,7 +224,7 @@ namespace SolsaVels.Profiler.Client.Model
 
         public void ApplyNewBuild()
         {
-            if (ApplyNewBuildInfo.StartsWith("Upgrade to Build #{0}".Substring(0, "Upgrade to Build #{0}".IndexOf("{")),
+            if (ApplyNewBuildInfo.StartsWith(ProfilerAutoUpdate.UpgradeToBuildText.Substring(0, ProfilerAutoUpdate.UpgradeToBuildText.IndexOf("{")),
                                              StringComparison.InvariantCultureIgnoreCase))
             {
                 ApplyNewBuildInfo = null;
