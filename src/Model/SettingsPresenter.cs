@@ -362,14 +362,14 @@ namespace SolsaVels.Profiler.Client.Model
 			{
 				message = String.Format("You chose to change the profiler's listening port from {0} to {1}. Restarting the profiler is required in order to continue.",
 					currentListenPort, _currentSettings.ListenPort);
-				PropmpToRestart(message);
+				PromptToRestart(message);
 
 			}
 			if (tempPathChanged)
 			{
 				message = String.Format("You chose to change the profiler's temp folder path from '{0}' to '{1}'. Restarting the profiler is required in order to continue.",
 					currentTempFolderPath, _currentSettings.Configuration.TempFolderPath);
-				PropmpToRestart(message);
+				PromptToRestart(message);
 			}
 		}
 
@@ -377,13 +377,13 @@ namespace SolsaVels.Profiler.Client.Model
 		/// Only an OK result logs the message and restarts. The application's main window must be a
 		/// MainWindow, because the cast throws otherwise.
 		/// </summary>
-		private void PropmpToRestart(string messsage)
+		private void PromptToRestart(string message)
 		{
-			var result = MessageBox.Show(messsage, "Restart the profiler");
+			var result = MessageBox.Show(message, "Restart the profiler");
 			if (result != MessageBoxResult.OK)
 				return;
 
-			logger.Info(messsage);
+			logger.Info(message);
 			var profilerForm = (MainWindow)Application.Current.MainWindow;
 			profilerForm.Restart();
 		}
