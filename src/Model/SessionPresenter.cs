@@ -212,9 +212,9 @@ namespace SolsaVels.Profiler.Client.Model
 					new JProperty("session", Profile.Current.Translate(x.Name)), 
 					new JProperty("statementCount", x.StatementCount),
                     new JProperty("queries", new JArray( x.StatementsModel.Statements.Select(y => new JObject(
-						new JProperty("isCached", ((IFilterableStatementSnapshot)y).IsCached),
-						new JProperty("isDdl", ((IFilterableStatementSnapshot)y).IsDDL),
-						new JProperty("averageDuration", ((IFilterableStatementSnapshot) y).Duration.Value),
+						new JProperty("isCached", y.IsCached),
+						new JProperty("isDdl", y.IsDDL),
+						new JProperty("averageDuration", y.Duration.Value),
 						new JProperty("formattedSql", y.Text),
 						new JProperty("shortSql", y.ShortText),
                         new JProperty("count", FormatAsCommaSeparatedList(y.CountOfRows))
