@@ -421,11 +421,10 @@ namespace SolsaVels.Profiler.Client.Model
             foreach (var report in ReportPresenter.Reports)
             {
                 report.TimerTicked(this, EventArgs.Empty);
-                string r = report.ExportReportToJsonString();
                 reports.Append("var ")
                     .Append(report.JsonReportName)
                     .Append(" = ")
-                    .Append(r)
+                    .Append(report.ExportReportToJsonString())
                     .AppendLine(";")
                     .AppendLine();
             }

@@ -223,8 +223,7 @@ namespace SolsaVels.Profiler.Client.Model
 
 			StringWriter stringWriter = new StringWriter();
 			result.WriteJson(stringWriter);
-			var json = stringWriter.GetStringBuilder().ToString();
-			return json;
+			return stringWriter.GetStringBuilder().ToString();
 		}
 
     	private static string FormatAsCommaSeparatedList(IEnumerable<int> nums)

@@ -203,26 +203,24 @@ namespace SolsaVels.Profiler.Client.Model.Connections
 
 	    private ConnectionViewModel CreateViewModel(ConnectionInfo info)
 	    {
-	        var connectionViewModel = new ConnectionViewModel
+	        return new ConnectionViewModel
 	        {
 	            IsSelected = info.IsSelected,
 	            ConnectionString = info.ConnectionString,
 	            FullPathToAssembly = info.FullPathToAssembly,
 	            Definition = AvailableConnectionTypes.Where(type => type.ClassName == info.ConnectionTypeName).FirstOrDefault()
 	        };
-	        return connectionViewModel;
 	    }
 
 		private static ConnectionInfo CreatePersistentModel(ConnectionViewModel model)
 		{
-			var connectionInfo = new ConnectionInfo
+			return new ConnectionInfo
 			{
 				ConnectionString = model.ConnectionString,
 				ConnectionTypeName = model.Definition.ClassName,
 				FullPathToAssembly = model.FullPathToAssembly,
 				IsSelected = model.IsSelected
 			};
-			return connectionInfo;
 		}
 	}
 }
