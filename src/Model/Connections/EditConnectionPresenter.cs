@@ -83,13 +83,13 @@ namespace SolsaVels.Profiler.Client.Model.Connections
 
 		public void AddConnection()
 		{
-			var x = new ConnectionViewModel
+			var newConnection = new ConnectionViewModel
 			{
 				Definition = CurrentDefinition,
 				IsSelected = true
 			};
 			Connections.Apply(connection => connection.IsSelected = false);
-			Connections.Insert(0, x);
+			Connections.Insert(0, newConnection);
 		}
 
 		public void RemoveConnection(ConnectionViewModel model)
@@ -106,16 +106,16 @@ namespace SolsaVels.Profiler.Client.Model.Connections
 		{
 			var definition = (IExternalConnectionDefinition)model.Definition;
 			var connectionFilter = string.Format("{0} ({1})|{1}", definition.DisplayName, definition.AssemblyName + ".dll");
-			var d = new OpenFileDialog
+			var dialog = new OpenFileDialog
 			{
 				Filter = connectionFilter + "|Assemblies (*.dll)|*.dll|All files (*.*)|*.*",
 				Title = "Load Assembly",
 				RestoreDirectory = true
 			};
 
-			if (d.ShowDialog() != true) return;
+			if (dialog.ShowDialog() != true) return;
             Exception = null;
-			model.FullPathToAssembly = d.FileName;
+			model.FullPathToAssembly = dialog.FileName;
 
 			VerifyThatAssemblyCanBeLoaded(model);
 		}
