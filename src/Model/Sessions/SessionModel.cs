@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using Caliburn.PresentationFramework;
@@ -36,33 +35,7 @@ namespace SolsaVels.Profiler.Client.Model.Sessions
 		private SolidColorBrush lastBrush = null;
 		private bool hasSeparator;
 
-		private Action<SessionModel> closed = _ => { };
-
-		public event Action<SessionModel> Closed
-		{
-			add
-			{
-				Action<SessionModel> action = closed;
-				Action<SessionModel> comparand;
-				do
-				{
-					comparand = action;
-					Action<SessionModel> value2 = (Action<SessionModel>) Delegate.Combine(comparand, value);
-					action = Interlocked.CompareExchange(ref closed, value2, comparand);
-				} while (action != comparand);
-			}
-			remove
-			{
-				Action<SessionModel> action = closed;
-				Action<SessionModel> comparand;
-				do
-				{
-					comparand = action;
-					Action<SessionModel> value2 = (Action<SessionModel>) Delegate.Remove(comparand, value);
-					action = Interlocked.CompareExchange(ref closed, value2, comparand);
-				} while (action != comparand);
-			}
-		}
+		public event Action<SessionModel> Closed = _ => { };
 
 		private int? statementCount;
 		private bool starred;
@@ -373,7 +346,7 @@ namespace SolsaVels.Profiler.Client.Model.Sessions
 				pollingBase.DonePolling();
 			}
 
-			closed(this);
+			Closed(this);
 			NotifyOfPropertyChange("");
 		}
 
