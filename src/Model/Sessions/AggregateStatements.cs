@@ -41,7 +41,7 @@ namespace SolsaVels.Profiler.Client.Model.Sessions
 									 x => new KeyValuePair<string, object>("RowCount", x.CountOfRows));
 
 			columnResolvers.Register("Duration",
-									 x => new KeyValuePair<string, object>("Duration", ((IFilterableStatementSnapshot)x).Duration));
+									 x => new KeyValuePair<string, object>("Duration", x.Duration));
 
 			columnResolvers.Register("Alerts",
 									 x => new KeyValuePair<string, object>("Alerts", x.Alerts));

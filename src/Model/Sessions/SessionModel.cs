@@ -98,7 +98,7 @@ namespace SolsaVels.Profiler.Client.Model.Sessions
 			};
 
 			StarBrush = defaultBrush;
-			lastBrush =(SolidColorBrush)StarBrushes[0];
+			lastBrush = StarBrushes[0];
 		}
 
 		public bool HasActiveFilter
@@ -135,7 +135,7 @@ namespace SolsaVels.Profiler.Client.Model.Sessions
 			get
 			{
 				return statementCount ?? StatementsModel.Statements
-					.Count(x =>  ((IFilterableStatementSnapshot)x).IsTransaction== false);
+					.Count(x =>  x.IsTransaction== false);
 			}
 			private set { statementCount = value; }
 		}
