@@ -55,8 +55,7 @@ namespace SolsaVels.Profiler.Client.Model.Filtering
 				trackingService.Track("Filtering", "Usage", filter.GetType().Name.MakeStatementFromPascalCase());
 				Filters.Add(filter);
 			}
-			var result = base.ShowDialog();
-			return result;
+			return base.ShowDialog();
 		}
 
 		public bool CanAddFilter()

@@ -140,9 +140,8 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 		{
 			IList<QueryAggregation> toRemove = new List<QueryAggregation>();
 
-			foreach (var item in unfilteredQueries)
+			foreach (var query in unfilteredQueries)
 			{
-				var query = item;
 				var snapshot = snapshots.Where(snap => snap.RawSql == query.RawSql).FirstOrDefault();
 
 				if (snapshot == null)
@@ -165,7 +164,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 
 		public override XElement ExportReport()
 		{
-			var result = new XElement(Namespace + "expensive-queries",
+			return new XElement(Namespace + "expensive-queries",
 									  from queryValue in unfilteredQueries
 									  select new XElement(Namespace + "query",
 														  new XAttribute("count", queryValue.Count),
@@ -175,7 +174,6 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 														  new XAttribute("is-ddl", queryValue.IsDDL),
 														  new XElement(Namespace + "short-sql", queryValue.ShortSql),
 														  new XElement(Namespace + "formatted-sql", queryValue.FormattedSql)));
-			return result;
 		}
 
 		public override string JsonReportName
@@ -186,7 +184,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 		[CLSCompliant(false)]
 		protected override JContainer ExportReportToJson()
 		{
-			var result = new JArray(from queryValue in unfilteredQueries
+			return new JArray(from queryValue in unfilteredQueries
 									select new JObject(
 										new JProperty("averageDuration", queryValue.AverageDuration),
 										new JProperty("count", queryValue.Count),
@@ -194,8 +192,6 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 										new JProperty("isDdl", queryValue.IsDDL),
 										new JProperty("shortSql", queryValue.ShortSql),
 										new JProperty("formattedSql", queryValue.FormattedSql)));
-
-			return result;
 		}
 
 		#region Sorting

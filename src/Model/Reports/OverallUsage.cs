@@ -144,7 +144,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 			// Titles pass through Profile.Current.Translate. Averages are rounded to two places,
 			// so 3.14159 becomes 3.14, but averageEntitiesLoadedPerSession is written unrounded. A
 			// null averageQueryRowCount is written as 0 instead of being omitted.
-			var export = new Newtonsoft.Json.Linq.JObject(
+			return new Newtonsoft.Json.Linq.JObject(
 				new Newtonsoft.Json.Linq.JProperty("aggregatedAlerts",
 				                                   new Newtonsoft.Json.Linq.JArray(AggregatedAlerts.Select(x =>
 				                                                                                           new Newtonsoft.Json.Linq.JObject(
@@ -175,8 +175,6 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 				new Newtonsoft.Json.Linq.JProperty("numberOfTransactionCommits", NumberOfTransactionCommits),
 				new Newtonsoft.Json.Linq.JProperty("numberOfTransactionRollbacks", NumberOfTransactionRollbacks),
 				new Newtonsoft.Json.Linq.JProperty("numberOfTransactions", NumberOfTransactions));
-
-			return export;
 		}
 
 		/// <summary>

@@ -102,7 +102,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 
 		public override XElement ExportReport()
 		{
-			var xElement = new XElement(Namespace + "queries-by-url",
+			return new XElement(Namespace + "queries-by-url",
 			                            new XAttribute("url-count", StatementsByUrl.Count),
 			                            from url in StatementsByUrl
 			                            select
@@ -121,7 +121,6 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 			                            	             	             new XElement(Namespace + "formatted-sql", q.FormattedSql)
 			                            	             	)
 			                            	));
-			return xElement;
 		}
 
 		public override string JsonReportName
@@ -132,7 +131,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 		[System.CLSCompliant(false)]
 		protected override JContainer ExportReportToJson()
 		{
-			var xElement = new JArray(
+			return new JArray(
 							from url in StatementsByUrl
 							select
 								new JObject(new JProperty("url", url.Url),
@@ -147,7 +146,6 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 																new JProperty("shortSql", q.ShortSql),
 																new JProperty("formattedSql", q.FormattedSql)
 												)))));
-			return xElement;
 		}
 
 	}
@@ -365,8 +363,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 		{
 			foreach (IQueryAggregationSnapshot statement in snapshot.Statements)
 			{
-				var shot = statement;
-				var existingStatement = unfilteredStatements.Where(item => item.RawSql == shot.RawSql).FirstOrDefault();
+				var existingStatement = unfilteredStatements.Where(item => item.RawSql == statement.RawSql).FirstOrDefault();
 				if (existingStatement == null)
 				{
 					existingStatement = QueryAggregation.CreateFrom(statement);

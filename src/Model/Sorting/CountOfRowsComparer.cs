@@ -50,8 +50,7 @@ namespace SolsaVels.Profiler.Client.Model.Sorting
 				}
 			}
 
-			var result = xCount - yCount;
-			return result;
+			return xCount - yCount;
 		}
 
 		#endregion

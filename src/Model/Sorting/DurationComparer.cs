@@ -45,8 +45,7 @@ namespace SolsaVels.Profiler.Client.Model.Sorting
 				yCount = yDuration.InNHibernate ?? yDuration.InDatabase ?? 0;
 			}
 
-			var result = xCount - yCount;
-			return result;
+			return xCount - yCount;
 		}
 
 		#endregion
