@@ -156,7 +156,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 		private double? averageDuration;
 		private string rawSql;
 		private bool isCached;
-		private bool isDDl;
+		private bool isDdl;
 		private bool isTransaction;
 		private string shortSql;
 		private string formattedSql;
@@ -208,8 +208,8 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 
 		public bool IsDDL
 		{
-			get { return isDDl; }
-			set { isDDl = value; }
+			get { return isDdl; }
+			set { isDdl = value; }
 		}
 
 		public bool IsTransaction

@@ -44,6 +44,6 @@ namespace SolsaVels.Profiler.Client.Model.Sessions
 
 	public class StatementsChangedEventArgs : EventArgs
 	{
-		public bool HasPolledForStatments { get; set; }
+		public bool HasPolledForStatements { get; set; }
 	}
 }

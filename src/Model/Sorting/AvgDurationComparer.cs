@@ -16,7 +16,7 @@ namespace SolsaVels.Profiler.Client.Model.Sorting
 
 		public int Compare(object x, object y)
 		{
-			double? xAvdDur = 0;
+			double? xAvgDur = 0;
 			double? yAvgDur = 0;
 
 			if (x == null && y == null)
@@ -25,21 +25,21 @@ namespace SolsaVels.Profiler.Client.Model.Sorting
 			}
 			if (x == null)
 			{
-				xAvdDur = direction == ListSortDirection.Ascending ? int.MaxValue : -1;
+				xAvgDur = direction == ListSortDirection.Ascending ? int.MaxValue : -1;
 				yAvgDur = y as double?;
 			}
 			else if (y == null)
 			{
 				yAvgDur = direction == ListSortDirection.Ascending ? int.MaxValue : -1;
-				xAvdDur = x as double?;
+				xAvgDur = x as double?;
 			}
 			else
 			{
-				xAvdDur = x as double?;
+				xAvgDur = x as double?;
 				yAvgDur = y as double?;
 			}
 
-			double? result = xAvdDur - yAvgDur;
+			double? result = xAvgDur - yAvgDur;
 			return result > 0 ? 1 : (result < 0 ? -1 : 0);
 		}
 		#endregion
