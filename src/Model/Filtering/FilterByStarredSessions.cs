@@ -111,10 +111,10 @@ namespace SolsaVels.Profiler.Client.Model.Filtering
 			var queryAggregation = snapshot as QueryAggregation;
 			if (queryAggregation != null)
 			{
-				var relatedSessionsSpecifications = queryAggregation.RelatedSessions
+				var relatedSessions = queryAggregation.RelatedSessions
 					.Select(rss => ApplicationModel.Sessions.Where(x => x.Id.Equals(rss.SessionId)).FirstOrDefault())
 					.Where(sessionModel => sessionModel != null).ToList();
-				return relatedSessionsSpecifications.Select(IsValidClosedSession).Any(result => result);
+				return relatedSessions.Select(IsValidClosedSession).Any(result => result);
 			}
 
 			return true;

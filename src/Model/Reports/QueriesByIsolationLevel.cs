@@ -76,7 +76,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 		{
 			foreach(var snapshot in snapshots)
 			{
-				var stmtsForIsolation = StatementsByIsolationLevel.Where(shot => shot.IsolationLevel == snapshot.IsolationLevel).FirstOrDefault();
+				var stmtsForIsolation = StatementsByIsolationLevel.Where(x => x.IsolationLevel == snapshot.IsolationLevel).FirstOrDefault();
 				if(stmtsForIsolation == null)
 				{
 					StatementsByIsolationLevel.Add(IsolationLevelQuery.CreateFrom(snapshot, filterService, trackingService));

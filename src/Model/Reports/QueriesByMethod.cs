@@ -70,7 +70,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
         {
             foreach (IMethodQueriesSnapshot snapshot in snapshots)
             {
-                var methodQueries = StatementsByMethod.Where(shot => shot.FullName == snapshot.FullName).FirstOrDefault();
+                var methodQueries = StatementsByMethod.Where(x => x.FullName == snapshot.FullName).FirstOrDefault();
                 if (methodQueries == null)
                     StatementsByMethod.Add(MethodQuery.CreateFrom(snapshot, filterService, trackingService));
                 else

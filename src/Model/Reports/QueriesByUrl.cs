@@ -77,7 +77,7 @@ namespace SolsaVels.Profiler.Client.Model.Reports
 		{
 			foreach (var snapshot in snapshots)
 			{
-				var existingUrl = StatementsByUrl.Where(shot => shot.Url == snapshot.Url).FirstOrDefault();
+				var existingUrl = StatementsByUrl.Where(x => x.Url == snapshot.Url).FirstOrDefault();
 
 				if (existingUrl == null)
 					StatementsByUrl.Add(UrlQuery.CreateFrom(snapshot, filterService, trackingService));

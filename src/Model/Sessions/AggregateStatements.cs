@@ -53,14 +53,14 @@ namespace SolsaVels.Profiler.Client.Model.Sessions
 		{
 			get
 			{
-                var sessions = unfilteredStatements.Where(x => applicationModel.FilterService.FilterStatement(x));
+                var filtered = unfilteredStatements.Where(x => applicationModel.FilterService.FilterStatement(x));
 
                 if (CurrentSort.IsUndefined)
                 {
-                    return new BindableCollection<IStatementModel>(sessions);
+                    return new BindableCollection<IStatementModel>(filtered);
                 }
  
-                return new BindableCollection<IStatementModel>(sorter.Sort(sessions.ToList(), CurrentSort));
+                return new BindableCollection<IStatementModel>(sorter.Sort(filtered.ToList(), CurrentSort));
  
 			}
 		}

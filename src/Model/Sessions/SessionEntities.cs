@@ -71,7 +71,7 @@ namespace SolsaVels.Profiler.Client.Model.Sessions
 				// Entities are matched by name: a new name adds a model, and a known name gets a
 				// copy of the new identifiers. Models whose names are missing from later snapshots
 				// are kept.
-				var model = EntityModels.Where(model2 => model2.Name == entitySnapshot.Name)
+				var model = EntityModels.Where(x => x.Name == entitySnapshot.Name)
 				    .FirstOrDefault();
 				if (model == null)
 				{

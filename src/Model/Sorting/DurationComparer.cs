@@ -20,8 +20,8 @@ namespace SolsaVels.Profiler.Client.Model.Sorting
 		{
 			var xDuration = x as QueryDuration;
 			var yDuration = y as QueryDuration;
-			var xCount = 0;
-			var yCount = 0;
+			var xValue = 0;
+			var yValue = 0;
 
 			if (xDuration == null || yDuration == null)
 			{
@@ -29,23 +29,23 @@ namespace SolsaVels.Profiler.Client.Model.Sorting
 			}
 			if (xDuration.InDatabase == null && xDuration.InNHibernate == null)
 			{
-				xCount = direction == ListSortDirection.Ascending ? int.MaxValue : -1;
+				xValue = direction == ListSortDirection.Ascending ? int.MaxValue : -1;
 			}
 			else
 			{
-				xCount = xDuration.InNHibernate ?? xDuration.InDatabase ?? 0;
+				xValue = xDuration.InNHibernate ?? xDuration.InDatabase ?? 0;
 			}
 
 			if (yDuration.InDatabase == null && yDuration.InNHibernate == null)
 			{
-				yCount = direction == ListSortDirection.Ascending ? int.MaxValue : -1;
+				yValue = direction == ListSortDirection.Ascending ? int.MaxValue : -1;
 			}
 			else
 			{
-				yCount = yDuration.InNHibernate ?? yDuration.InDatabase ?? 0;
+				yValue = yDuration.InNHibernate ?? yDuration.InDatabase ?? 0;
 			}
 
-			return xCount - yCount;
+			return xValue - yValue;
 		}
 
 		#endregion
