@@ -67,11 +67,11 @@ namespace SolsaVels.Profiler.Client.Views
 
             var ids = new HashSet<Guid>();
             var sessions = relatedSessionSpecifications.ToList();
-            foreach (var aggregation in sessions)
+            foreach (var relatedSession in sessions)
             {
                 // HashSet.Add returns false for an id already seen, so ids A, A, B produce items
                 // for A and B only.
-                if (ids.Add(aggregation.SessionId) == false)
+                if (ids.Add(relatedSession.SessionId) == false)
                     continue;
 
                 var newChild = new MenuItem();
@@ -84,11 +84,11 @@ namespace SolsaVels.Profiler.Client.Views
                 }
                 else
                 {
-                    newChild.Header = sessionNameConverter.Convert(aggregation.SessionId, null, null, null);
+                    newChild.Header = sessionNameConverter.Convert(relatedSession.SessionId, null, null, null);
                 }
 
                 newChild.Command = command;
-                newChild.CommandParameter = aggregation;
+                newChild.CommandParameter = relatedSession;
 
                 // An empty name from the converter drops the item, so unnamed sessions are not
                 // listed.
