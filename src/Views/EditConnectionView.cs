@@ -1,5 +1,5 @@
 /*
- * A dialog window with empty markup whose constructor only loads that XAML. Its
+ * A dialog window whose constructor only loads its XAML. Its
  * ComboBox_SourceUpdated handler has an empty body, so a call to it changes nothing.
  */
 using System.Windows.Data;

@@ -1,5 +1,5 @@
 /*
- * A dialog window with empty markup; the constructor only loads that XAML through
+ * A dialog window whose constructor only loads its XAML through
  * InitializeComponent.
  */
 using System.Windows;
