@@ -59,10 +59,10 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan.SqlServer.Operators
 
 		protected static string GetAttributeValue(XElement objElement, string name)
 		{
-			var xElement = objElement.Attribute(name);
-			if (xElement == null)
+			var attribute = objElement.Attribute(name);
+			if (attribute == null)
 				return null;
-			return xElement.Value;
+			return attribute.Value;
 		}
 	}
 }

@@ -10,8 +10,8 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan.SqlServer.Operators
 	{
 		public override void Generate(XElement element, QueryPlanStep step, IElementOperationService service)
 		{
-			var relOp = element.Element(ns + "ScalarOperator");
-			step.Name = relOp.Attribute("ScalarString").Value;
+			var scalarOperator = element.Element(ns + "ScalarOperator");
+			step.Name = scalarOperator.Attribute("ScalarString").Value;
 		}
 	}
 

@@ -11,11 +11,11 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan.SqlServer.Operators
 		public override void Generate(XElement element, QueryPlanStep step, IElementOperationService service)
 		{
 			base.Generate(element, step, service);
-			string valuString;
-			if(step.AllProperties.TryGetValue("Rows",out valuString))
-				step.VisibleProperties["Rows"] = valuString;
-			if (step.AllProperties.TryGetValue("IsPercent", out valuString))
-				step.VisibleProperties["IsPercent"] = valuString;
+			string value;
+			if(step.AllProperties.TryGetValue("Rows",out value))
+				step.VisibleProperties["Rows"] = value;
+			if (step.AllProperties.TryGetValue("IsPercent", out value))
+				step.VisibleProperties["IsPercent"] = value;
 		}
 	}
 	public class TopSort : Sort{}
