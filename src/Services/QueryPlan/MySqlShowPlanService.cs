@@ -79,7 +79,7 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan
 									Name = "JOIN",
 									VisibleProperties =
 									{
-										{"Ref",GetValue(step, previous)}
+										{"Ref",GetRef(step, previous)}
 									}
 								};
                                 joinStep.Add(previous);
@@ -118,7 +118,7 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan
         /// Every row step has a "Ref" key, even when its value is null, so the joined (current)
         /// row always supplies its own ref.
         /// </summary>
-        private string GetValue(QueryPlanStep cur, QueryPlanStep prev)
+        private string GetRef(QueryPlanStep cur, QueryPlanStep prev)
         {
             string val;
             if (cur.AllProperties.TryGetValue("Ref", out val))

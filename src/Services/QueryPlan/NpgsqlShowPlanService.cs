@@ -68,10 +68,10 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan
                         // rows=2550 width=4)" gives cost, rows and width, with the closing bracket
                         // cut from the last.
                         var segments = parts[1].Split(' ');
-                        for (int b = 0; b < segments.Length; b++)
+                        for (int i = 0; i < segments.Length; i++)
                         {
-                            string propety = segments[b];
-                            var segmentParts = propety.Split('=');
+                            string segment = segments[i];
+                            var segmentParts = segment.Split('=');
                             var value = segmentParts[1].Trim();
                             if (value.EndsWith(")"))
                                 value = value.Substring(0, value.Length - 1);
