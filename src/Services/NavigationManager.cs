@@ -99,13 +99,13 @@ namespace SolsaVels.Profiler.Client.Services
 		{
 			if (_currentPane == null)
 				return;
-			var pane = FindSelector(_currentPane);
-			if (pane == null)
+			var selector = FindSelector(_currentPane);
+			if (selector == null)
 				return;
-			if (pane.IsKeyboardFocusWithin == false)
+			if (selector.IsKeyboardFocusWithin == false)
 			{
-				pane.Focus();
-				pane.SelectedIndex = Math.Min(pane.SelectedIndex + 1, pane.Items.Count - 1);
+				selector.Focus();
+				selector.SelectedIndex = Math.Min(selector.SelectedIndex + 1, selector.Items.Count - 1);
 			}
 		}
 
@@ -113,31 +113,31 @@ namespace SolsaVels.Profiler.Client.Services
 		{
 			if (_currentPane == null)
 				return;
-			var pane = FindSelector(_currentPane);
-			if (pane == null)
+			var selector = FindSelector(_currentPane);
+			if (selector == null)
 				return;
-			if (pane.IsKeyboardFocusWithin == false)
+			if (selector.IsKeyboardFocusWithin == false)
 			{
-				pane.Focus();
-				pane.SelectedIndex = Math.Max(pane.SelectedIndex - 1, pane.Items.Count > 0 ? 0 : -1);
+				selector.Focus();
+				selector.SelectedIndex = Math.Max(selector.SelectedIndex - 1, selector.Items.Count > 0 ? 0 : -1);
 			}
 		}
 
 		public static T GetNext<T>(IList<T> items, T currentItem)
 		{
-			int indexOfCurrentIsolation = items.IndexOf(currentItem);
-			int nextIsolationLevel = indexOfCurrentIsolation + 1;
-			if (nextIsolationLevel < items.Count)
-				return items[nextIsolationLevel];
+			int currentIndex = items.IndexOf(currentItem);
+			int nextIndex = currentIndex + 1;
+			if (nextIndex < items.Count)
+				return items[nextIndex];
 			return currentItem;
 		}
 
 		public static T GetPrevious<T>(IList<T> items, T currentItem)
 		{
-			int indexOfCurrentIsolation = items.IndexOf(currentItem);
-			int previousIsolationLevel = indexOfCurrentIsolation - 1;
-			if (previousIsolationLevel >= 0)
-				return items[previousIsolationLevel];
+			int currentIndex = items.IndexOf(currentItem);
+			int previousIndex = currentIndex - 1;
+			if (previousIndex >= 0)
+				return items[previousIndex];
 			return currentItem;
 		}
 
