@@ -32,8 +32,7 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan
 			// First throws if the document has no Statements element in the showplan namespace.
 			var statementsElement = doc.Descendants(ns + "Statements").First();
 			var operationService = new ElementOperationService();
-			var step = operationService.Generate(statementsElement);
-			return step;
+			return operationService.Generate(statementsElement);
 		}
 
 		private XDocument GetPlanAsXml()
@@ -69,8 +68,7 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan
 		{
 			var statementsElement = doc.Descendants(ns + "Statements").First();
 			var operationService = new ElementOperationService();
-			var step = operationService.Generate(statementsElement);
-			return step;
+			return operationService.Generate(statementsElement);
 		}
 	}
 }
