@@ -13,8 +13,8 @@ namespace SolsaVels.Profiler.Client.Services
 			{
 				return Type.GetType(connectionInfo.ConnectionTypeName);
 			}
-			var loadFrom = Assembly.LoadFrom(connectionInfo.FullPathToAssembly);
-			return loadFrom.GetType(connectionInfo.ConnectionTypeName);
+			var assembly = Assembly.LoadFrom(connectionInfo.FullPathToAssembly);
+			return assembly.GetType(connectionInfo.ConnectionTypeName);
 		}
 
 		public static Result BuildConnectionFromInfo(ConnectionInfo connectionInfo)
