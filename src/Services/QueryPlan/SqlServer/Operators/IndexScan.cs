@@ -11,17 +11,17 @@ namespace SolsaVels.Profiler.Client.Services.QueryPlan.SqlServer.Operators
 	{
 		public override void Generate(XElement element, QueryPlanStep step, IElementOperationService service)
 		{
-			var obj = element.Element(ns + "Object");
-			var indexKind = obj.Attribute("IndexKind");
+			var objElement = element.Element(ns + "Object");
+			var indexKind = objElement.Attribute("IndexKind");
 			if (indexKind != null)
 				step.Name = indexKind.Value + " " + step.Name;
 
 			step.VisibleProperties["Index"] = string.Join(".", new []
 			{
-				GetAttributeValue(obj, "Database"),
-				GetAttributeValue(obj, "Schema"),
-				GetAttributeValue(obj, "Table"),
-				GetAttributeValue(obj, "Index")
+				GetAttributeValue(objElement, "Database"),
+				GetAttributeValue(objElement, "Schema"),
+				GetAttributeValue(objElement, "Table"),
+				GetAttributeValue(objElement, "Index")
 			}.Where(x=>x!=null).ToArray());
 
 			var predicate = element.Element(ns + "Predicate");
