@@ -53,16 +53,16 @@ namespace SolsaVels.Profiler.Client.Infrastructure
 
 		private static Type GetPresenterForView(Type type, IEnumerable<Type> presenters)
 		{
-			var name1 = type.Name.Replace("View", "Presenter");
-			var name2 = type.Name.Replace("View", "Model");
-		    var name3 = type.Name.Replace("View", "");
+			var presenterName = type.Name.Replace("View", "Presenter");
+			var modelName = type.Name.Replace("View", "Model");
+		    var bareName = type.Name.Replace("View", "");
 
 			var presenter =
 				(from p in presenters
 				 where
-					 p.Name == name1
-					 || p.Name == name2
-					 || p.Name == name3
+					 p.Name == presenterName
+					 || p.Name == modelName
+					 || p.Name == bareName
 				 select p).FirstOrDefault();
 
 			return presenter;
