@@ -64,13 +64,13 @@ namespace SolsaVels.Profiler.Client
             var listeners = Trace.Listeners;
             ThreadPool.QueueUserWorkItem(state =>
             {
-				var sp = Stopwatch.StartNew();
+				var stopwatch = Stopwatch.StartNew();
 				var sqlparser = new TGSqlParser(TDbVendor.DbVMssql)
 				{
 					SqlText = { Text = "select * from customers" }
 				};
 				sqlparser.Parse();
-				Trace.WriteLine(string.Format("Background parser first call took: {0:#,#}", sp.ElapsedMilliseconds));
+				Trace.WriteLine(string.Format("Background parser first call took: {0:#,#}", stopwatch.ElapsedMilliseconds));
             });
         }
 

@@ -62,9 +62,9 @@ namespace SolsaVels.Profiler.Client.Commands
 							Children = selection,
 							MultiSelection = true
 						};
-						foreach (var select in selection)
+						foreach (var statement in selection)
 						{
-							select.IsSelected = true;
+							statement.IsSelected = true;
 						}
 					}
 					break;

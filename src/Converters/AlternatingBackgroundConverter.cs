@@ -21,10 +21,10 @@ namespace SolsaVels.Profiler.Client.Converters
 		{
 			// The value is converted to a 16-bit integer and used directly as an index, so it must
 			// lie within the brush list.
-			var ii = System.Convert.ToInt16(value);
+			var index = System.Convert.ToInt16(value);
 			if (brushes == null)
 				brushes = RetrieveBackgroundBrushes();
-			return brushes[ii];
+			return brushes[index];
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
