@@ -48,7 +48,7 @@ namespace SolsaVels.Profiler.Client.Controls
 		{
 			get 
 			{
-				return (bool)GetValue(HasTextProperty); ; 
+				return (bool)GetValue(HasTextProperty);
 			}
 		}
 
@@ -108,7 +108,7 @@ namespace SolsaVels.Profiler.Client.Controls
 		{
 			get 
 			{
-				return (bool)GetValue(HasTextProperty); ; 
+				return (bool)GetValue(HasTextProperty);
 			}
 		}
 
