@@ -83,7 +83,7 @@ namespace SolsaVels.Profiler.Client.Services
 		{
 			if (_currentPane == null)
 				return;
-			_currentPane.SelectedIndex = Math.Min(_currentPane.SelectedIndex + 1, _currentPane.Items.Count - 1);
+			SelectNextItem(_currentPane);
 			FocusTab(_currentPane);
 		}
 
@@ -91,7 +91,7 @@ namespace SolsaVels.Profiler.Client.Services
 		{
 			if (_currentPane == null)
 				return;
-			_currentPane.SelectedIndex = Math.Max(_currentPane.SelectedIndex - 1, _currentPane.Items.Count > 0 ? 0 : -1);
+			SelectPreviousItem(_currentPane);
 			FocusTab(_currentPane);
 		}
 
@@ -105,7 +105,7 @@ namespace SolsaVels.Profiler.Client.Services
 			if (selector.IsKeyboardFocusWithin == false)
 			{
 				selector.Focus();
-				selector.SelectedIndex = Math.Min(selector.SelectedIndex + 1, selector.Items.Count - 1);
+				SelectNextItem(selector);
 			}
 		}
 
@@ -119,8 +119,18 @@ namespace SolsaVels.Profiler.Client.Services
 			if (selector.IsKeyboardFocusWithin == false)
 			{
 				selector.Focus();
-				selector.SelectedIndex = Math.Max(selector.SelectedIndex - 1, selector.Items.Count > 0 ? 0 : -1);
+				SelectPreviousItem(selector);
 			}
+		}
+
+		private static void SelectNextItem(Selector selector)
+		{
+			selector.SelectedIndex = Math.Min(selector.SelectedIndex + 1, selector.Items.Count - 1);
+		}
+
+		private static void SelectPreviousItem(Selector selector)
+		{
+			selector.SelectedIndex = Math.Max(selector.SelectedIndex - 1, selector.Items.Count > 0 ? 0 : -1);
 		}
 
 		public static T GetNext<T>(IList<T> items, T currentItem)
