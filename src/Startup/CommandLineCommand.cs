@@ -87,6 +87,7 @@ namespace SolsaVels.Profiler.Client.Startup
 				}
 				new ForcePollVisitor().Visit(model);
 				var temporaryFile = this.file + ".~tmp";
+				var oneFormat = formats.Count() == 1;
 				foreach (var format in formats)
 				{
 					switch (format)
@@ -101,7 +102,7 @@ namespace SolsaVels.Profiler.Client.Startup
 							throw new ArgumentOutOfRangeException(format.ToString());
 					}
 					// With more than one format, each report keeps its own file, named with its format's extension.
-					var reportFile = formats.Count() == 1 ? this.file : Path.ChangeExtension(this.file, format.ToString().ToLowerInvariant());
+					var reportFile = oneFormat ? this.file : Path.ChangeExtension(this.file, format.ToString().ToLowerInvariant());
 					File.Delete(reportFile);
 					File.Move(temporaryFile, reportFile);
 				}
